@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+using BackItUp.Utility;
+
+namespace BackItUp.Network.Common
+{
+    class DictionaryConvert
+    {
+        /// <summary>
+        /// Writes pairs as "key=value" joined by commas; a null or empty dictionary gives null.
+        /// </summary>
+        public static string DictToString(Dictionary<string, string> dict)
+        {
+            if (dict == null || !dict.Any())
+                return null;
+
+            var builder = new StringBuilder();
+            foreach (var kv in dict)
+            {
+                // Escaping turns ',' and '=' in keys or values into %2C and %3D, so the separators
+                // stay unambiguous: {"a": "x=1"} gives "a=x%3D1".
+                builder.Append(Uri.EscapeDataString(kv.Key))
+                    .Append('=')
+                    .Append(Uri.EscapeDataString(kv.Value))
+                    .Append(',');
+            }
+
+            return builder.ToString().TrimEnd(',');
+        }
+
+        public static Dictionary<string, string> GetDict(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+                return null;
+
+            var dict = new Dictionary<string, string>();
+            var temp = text.Split(new[] { ',', '=' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < temp.Length; i += 2)
+            {
+                var key = Uri.UnescapeDataString(temp[i]);
+                var value = Uri.UnescapeDataString(temp[i + 1]);
+                // A repeated key gets its value appended to the earlier value.
+                if (!dict.ContainsKey(key))
+                    dict.Add(key, value);
+                else
+                    dict[key] += value;
+            }
+
+            return dict;
+        }
+    }
+}

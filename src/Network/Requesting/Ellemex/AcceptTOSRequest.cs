@@ -1,0 +1,87 @@
+using BackItUp.Network.Common;
+using BackItUp.Network.Http;
+using Newtonsoft.Json.Linq;
+using System;
+
+namespace BackItUp.Network.Requesting.Ellemex
+{
+    internal class AcceptTOSRequest : EllemexRequest
+    {
+        private const string AcceptTOSApiUri = @"/api/v1/user/accepttos";
+
+        public string email;
+        public DateTime tos;
+
+        /// <summary>
+        /// Records that the account with this email accepted the terms dated date.
+        /// </summary>
+        public AcceptTOSRequest(string email1, DateTime date)
+            : base(RequestPriority.High)
+        {
+            email = email1;
+            tos = date;
+
+            Uri = EllemexBackupServerUrl + AcceptTOSApiUri;
+        }
+        internal override void Encode()
+        {
+            {
+                JObject obj = new JObject
+                {
+                    ["email"] = email,
+                    ["tos"] = tos
+                };
+
+                HttpRequest = new JSonRequest(Uri, obj, "post");
+            }
+        }
+    }
+
+    internal class AcceptTOSResponse : EllemexResponse
+    { 
+        protected override Common.ServerErrors TranslateErrorCode(ExceptionDetail exds)
+        {
+            Common.ServerErrors result = Common.ServerErrors.UnknownError;
+
+            // A 400 is split by the server's error code. Any code or status not listed maps to
+            // UnknownError.
+            switch (Code)
+            {
+                case 400:
+                    if (!exds.IsNull())
+                    {
+                        switch(exds.ErrorCode)
+                        {
+                            case "email:missing":
+                                result = Common.ServerErrors.AcceptTOSEmailMissing;
+                                break;
+
+                            case "tos:missing":
+                                result = Common.ServerErrors.AcceptTOSTosDateMissing;
+                                break;
+
+                            case "tos:invalid":
+                                result = Common.ServerErrors.AcceptTOSTosDateInvalid;
+                                break;
+
+                        }
+                    }
+
+                    break;
+
+                // 404 means no account matches the email.
+                case 404:
+                    result = Common.ServerErrors.AcceptTOSEmailNotFound;
+                    break;
+            
+                // 403 maps to the error for a terms date that is too old.
+                case 403:
+                    result = Common.ServerErrors.AcceptTOSTosDateOld;
+                    break;
+            }
+
+            return result;
+        }
+
+    }
+}

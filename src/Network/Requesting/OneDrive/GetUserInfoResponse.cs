@@ -1,0 +1,30 @@
+using BackItUp.Network.Http;
+using BackItUp.OnlineService;
+using System;
+
+namespace BackItUp.Network.Requesting.OneDrive
+{
+    class GetUserInfoResponse : OneDriveResponse
+    {
+        public Profile UserInfo { get; private set; }
+        public GetUserInfoResponse()
+        { }
+
+        /// <summary>
+        /// UserInfo stays null when the call failed or the body is not JSON.
+        /// </summary>
+        internal override void Decode()
+        {
+            base.Decode();
+
+            if (IsSucceeded)
+            {
+                var jsonObj = HttpResponse as JSonResponse;
+                if (jsonObj != null && jsonObj.Object != null)
+                {
+                    UserInfo = ((Newtonsoft.Json.Linq.JToken)jsonObj.Object).ToObject<Profile>();
+                }
+            }
+        }
+    }
+}
