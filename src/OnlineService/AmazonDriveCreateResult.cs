@@ -1,5 +1,4 @@
 using BackItUp.Network.Common;
-using BackItUp.Utility;
 
 namespace BackItUp.OnlineService
 {

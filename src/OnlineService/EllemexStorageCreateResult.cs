@@ -1,4 +1,3 @@
-using BackItUp.Network.Web.Http;
 using System.IO;
 
 namespace BackItUp.OnlineService

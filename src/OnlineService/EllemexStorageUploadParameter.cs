@@ -1,4 +1,3 @@
-using BackItUp.Network.Web.Http;
 using System.Collections.Generic;
 using System.IO;
 

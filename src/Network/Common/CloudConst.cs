@@ -1,4 +1,3 @@
-using BackItUp.Utility;
 
 namespace BackItUp.Network.Common
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using BackItUp.Utility;
 
 namespace BackItUp.Network.Common
 {

@@ -35,6 +35,11 @@ namespace BackItUp.Network.Requesting.Ellemex
                 HttpRequest = new JSonRequest(Uri, obj, "post");
             }
         }
+
+        internal override void CreateResponse()
+        {
+            Response = new AcceptTOSResponse();
+        }
     }
 
     internal class AcceptTOSResponse : EllemexResponse

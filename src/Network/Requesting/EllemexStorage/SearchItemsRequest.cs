@@ -1,16 +1,12 @@
 using BackItUp.Network.Common;
 using BackItUp.Network.Http;
-using BackItUp.Network.Requesting.Attributes;
 using BackItUp.Network.Requesting.Help;
 using System;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Pogostat;
-using ProductRouter;
 using System.Web;
 using BackItUp.Network.Requesting.Ellemex;
-using NLogger;
 
 namespace BackItUp.Network.Requesting.EllemexStorage
 {
@@ -39,7 +35,7 @@ namespace BackItUp.Network.Requesting.EllemexStorage
 
             // The host part comes from the shared status object; AttachParameters must run after
             // this, because it appends to Uri.
-            Uri = QualalixStatus.Instance.FormatHostApiUri(ApiUri);
+            Uri = PogoStatus.Instance.FormatHostApiUri(ApiUri);
             AttachParameters();
         }
 

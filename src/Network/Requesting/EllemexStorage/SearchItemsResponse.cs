@@ -1,13 +1,11 @@
 using BackItUp.Network.Common;
 using BackItUp.Network.Http;
-using BackItUp.Network.Requesting.Attributes;
 using BackItUp.Network.Requesting.Help;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using BackItUp.Network.Requesting.Ellemex;
-using NLogger;
 using BackItUp.OnlineService;
 
 namespace BackItUp.Network.Requesting.EllemexStorage

@@ -1,10 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using Pogostat;
 using BackItUp.Network.Requesting.Ellemex;
-using ProductRouter;
-using NLogger;
 using BackItUp.Network.Common;
 
 namespace BackItUp.Network.Requesting.EllemexStorage
@@ -23,7 +20,7 @@ namespace BackItUp.Network.Requesting.EllemexStorage
             // Copies the names at construction, so later changes to the caller's sequence do not
             // reach the body. A null sequence throws here.
             Names = new List<string>(names);
-            Uri = QualalixStatus.Instance.FormatHostApiUri(ApiUri);
+            Uri = PogoStatus.Instance.FormatHostApiUri(ApiUri);
         }
 
         protected override JObject CreateRequestBody()

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using BackItUp.Network.Http;
-using Pogostat;
 using BackItUp.Network.Requesting.Ellemex;
-using ProductRouter;
-using NLogger;
 using BackItUp.Network.Requesting.Help;
 
 namespace BackItUp.Network.Requesting.EllemexStorage
@@ -24,7 +21,7 @@ namespace BackItUp.Network.Requesting.EllemexStorage
             CloudIdentity = cloudId;
             RequestStream = stream;
 
-            Uri = QualalixStatus.Instance.FormatHostApiUri(ApiUri);
+            Uri = PogoStatus.Instance.FormatHostApiUri(ApiUri);
 
             // The id is appended without URL encoding, so it must not contain characters that are
             // reserved in a query.

@@ -1,6 +1,5 @@
 using BackItUp.OnlineService;
 using System;
-using BackItUp.Network.Requesting.Attributes;
 
 namespace BackItUp.Network.Requesting.OneDrive
 {

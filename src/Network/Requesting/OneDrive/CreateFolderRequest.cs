@@ -3,8 +3,6 @@ using BackItUp.Network.Requesting.DriveBase;
 using BackItUp.OnlineService;
 using Newtonsoft.Json.Linq;
 using System;
-using BackItUp.Network.Requesting.Attributes;
-using BackItUp.Network.Common.File;
 
 namespace BackItUp.Network.Requesting.OneDrive
 {

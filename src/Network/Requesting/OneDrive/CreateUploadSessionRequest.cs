@@ -1,9 +1,7 @@
 using BackItUp.OnlineService;
-using BackItUp.Network.Common.File;
 using System;
 using Newtonsoft.Json.Linq;
 using BackItUp.Network.Requesting.DriveBase;
-using BackItUp.Network.Requesting.Attributes;
 
 namespace BackItUp.Network.Requesting.OneDrive
 {

@@ -1,12 +1,9 @@
-using BackItUp.Network.Requesting.Attributes;
 using System;
 using System.Text;
 using System.IO;
 using BackItUp.OnlineService.Common;
-using Pogostat;
 using BackItUp.Network.Common;
 using BackItUp.Network.Requesting.EllemexStorage;
-using ProductRouter;
 using BackItUp.Network.Requesting.DriveBase;
 
 namespace BackItUp.Network.Requesting.OneDrive

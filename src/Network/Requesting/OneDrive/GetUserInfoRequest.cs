@@ -1,5 +1,4 @@
 using BackItUp.OnlineService;
-using BackItUp.Network.Requesting.Attributes;
 using System;
 
 namespace BackItUp.Network.Requesting.OneDrive

@@ -1,4 +1,3 @@
-using BackItUp.Network.Requesting.Attributes;
 using System;
 namespace BackItUp.Network.Requesting.OneDrive
 {
