@@ -47,6 +47,10 @@ namespace CloudStub
                 {
                     var memory = new MemoryStream();
                     context.Request.InputStream.CopyTo(memory);
+                    if (memory.Length < context.Request.ContentLength64)
+                    {
+                        throw new IOException("The request ended before its body did");
+                    }
                     body = memory.ToArray();
                 }
                 return body;

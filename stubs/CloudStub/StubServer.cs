@@ -42,12 +42,16 @@ namespace CloudStub
             var account = new AccountService(this);
             services[AccountService.PortalHost] = account.Handle;
             services[AccountService.AccountHost] = account.Handle;
+            Storage = new StorageService(account);
+            services[AccountService.StorageHost] = Storage.Handle;
             listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
         }
 
         public int Port { get; private set; }
 
         public IList<Account> Accounts { get; private set; }
+
+        public StorageService Storage { get; private set; }
 
         /// <summary>
         /// While set, the account service answers 503 to all but its maintenance check.
