@@ -884,33 +884,42 @@ namespace BackItUp.OnlineService
             if (response != null && response.PartDataStream != null)
             {
                 var context = response.Context as StreamRequestContext<DownloadItemRequest, CloudServiceWithDataEventArgs<Stream>>;
-                if (context.File != null)
+                WritePart(response.PartDataStream, context, eArgs);
+            }
+        }
+
+        /// <summary>
+        /// Appends a received part to the download's target stream and reports the progress.
+        /// </summary>
+        internal static void WritePart<TReq>(Stream partDataStream, StreamRequestContext<TReq, CloudServiceWithDataEventArgs<Stream>> context, ProgressEventArgs eArgs)
+            where TReq : Request
+        {
+            if (context.File != null)
+            {
+                Exception exception = null;
+                try
                 {
-                    Exception exception = null;
-                    try
-                    {
-                        // Each part is rewound and appended to the target stream, so parts must
-                        // arrive in order. The part stream is disposed even when the copy fails.
-                        response.PartDataStream.Seek(0, SeekOrigin.Begin);
-                        response.PartDataStream.CopyTo(context.File);
-                    }
-                    catch (Exception ex)
-                    {
-                        // A copy error is not thrown. It is logged and passed to the progress
-                        // callback, and the download itself continues.
-                        exception = ex;
-                        LogHelper.OnlineLogger.WarnFormat("Can't copy to file, error {0}", ex.ToString());
-                    }
-                    finally
-                    {
-                        response.PartDataStream.Dispose();
-                    }
-                    if (context.RequestProgressCallback != null)
-                    {
-                        // Progress is reported only when a part arrived and a target stream
-                        // exists.
-                        context.RequestProgressCallback.Invoke(new CloudServiceProgressEventArgs(eArgs.Sended, eArgs.Total, eArgs.LatestSize, exception));
-                    }
+                    // Each part is rewound and appended to the target stream, so parts must
+                    // arrive in order. The part stream is disposed even when the copy fails.
+                    partDataStream.Seek(0, SeekOrigin.Begin);
+                    partDataStream.CopyTo(context.File);
+                }
+                catch (Exception ex)
+                {
+                    // A copy error is not thrown. It is logged and passed to the progress
+                    // callback, and the download itself continues.
+                    exception = ex;
+                    LogHelper.OnlineLogger.WarnFormat("Can't copy to file, error {0}", ex.ToString());
+                }
+                finally
+                {
+                    partDataStream.Dispose();
+                }
+                if (context.RequestProgressCallback != null)
+                {
+                    // Progress is reported only when a part arrived and a target stream
+                    // exists.
+                    context.RequestProgressCallback.Invoke(new CloudServiceProgressEventArgs(eArgs.Sended, eArgs.Total, eArgs.LatestSize, exception));
                 }
             }
         }
@@ -1115,7 +1124,8 @@ namespace BackItUp.OnlineService
                 readyArgs.State == ReadyState.Cancelled, exception);
         }
 
-        private static void CreateFileStream(string localPath, StreamRequestContext<DownloadItemRequest, CloudServiceWithDataEventArgs<Stream>> context)
+        internal static void CreateFileStream<TReq>(string localPath, StreamRequestContext<TReq, CloudServiceWithDataEventArgs<Stream>> context)
+            where TReq : Request
         {
             if (string.IsNullOrEmpty(localPath))
             {
@@ -1131,7 +1141,8 @@ namespace BackItUp.OnlineService
             }
         }
 
-        private void DeleteFile(StreamRequestContext<DownloadItemRequest, CloudServiceWithDataEventArgs<Stream>> context)
+        internal static void DeleteFile<TReq>(StreamRequestContext<TReq, CloudServiceWithDataEventArgs<Stream>> context)
+            where TReq : Request
         {
             if (context.File != null)
             {

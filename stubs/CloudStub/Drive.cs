@@ -16,11 +16,7 @@ namespace CloudStub
         public byte[] Content { get; set; } = new byte[0];
         public DateTimeOffset Created { get; set; }
         public DateTimeOffset Modified { get; set; }
-
-        public string MimeType
-        {
-            get { return IsDir ? "folder" : MimeMapping.GetMimeMapping(Name); }
-        }
+        public string MimeType { get; set; }
     }
 
     public class Drive
@@ -64,6 +60,7 @@ namespace CloudStub
                 ParentId = parent.Id,
                 Name = name,
                 IsDir = isDir,
+                MimeType = isDir ? "folder" : MimeMapping.GetMimeMapping(name),
                 Created = DateTimeOffset.UtcNow,
                 Modified = DateTimeOffset.UtcNow
             };

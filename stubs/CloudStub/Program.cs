@@ -1,8 +1,9 @@
 // Starts the stand-in server (see StubServer.cs):
-//   CloudStub PORT [--account EMAIL:PASSWORD:FIRSTNAME:LASTNAME]... [--maintenance MESSAGE]
+//   CloudStub PORT [--account EMAIL:PASSWORD:FIRSTNAME:LASTNAME]... [--code CODE:EMAIL]... [--maintenance MESSAGE]
 //                  [--proxy USER:PASSWORD]
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 
 namespace CloudStub
@@ -13,10 +14,11 @@ namespace CloudStub
         {
             if (args.Length == 0)
             {
-                Console.Error.WriteLine("usage: CloudStub PORT [--account EMAIL:PASSWORD:FIRSTNAME:LASTNAME]... [--maintenance MESSAGE] [--proxy USER:PASSWORD]");
+                Console.Error.WriteLine("usage: CloudStub PORT [--account EMAIL:PASSWORD:FIRSTNAME:LASTNAME]... [--code CODE:EMAIL]... [--maintenance MESSAGE] [--proxy USER:PASSWORD]");
                 return 2;
             }
             var accounts = new List<Account>();
+            var codes = new List<string[]>();
             string maintenance = null;
             string[] proxy = null;
             for (int i = 1; i + 1 < args.Length; i += 2)
@@ -27,6 +29,9 @@ namespace CloudStub
                         var fields = args[i + 1].Split(':');
                         accounts.Add(new Account(fields[0], fields[1], fields[2], fields[3]));
                         break;
+                    case "--code":
+                        codes.Add(args[i + 1].Split(':'));
+                        break;
                     case "--maintenance":
                         maintenance = args[i + 1];
                         break;
@@ -36,6 +41,10 @@ namespace CloudStub
                 }
             }
             var server = new StubServer(int.Parse(args[0]), accounts) { MaintenanceMessage = maintenance };
+            foreach (var code in codes)
+            {
+                server.Codes[code[0]] = accounts.First(account => account.Email == code[1]);
+            }
             if (proxy != null)
             {
                 server.ProxyUserName = proxy[0];

@@ -44,6 +44,8 @@ namespace CloudStub
             services[AccountService.AccountHost] = account.Handle;
             Storage = new StorageService(account);
             services[AccountService.StorageHost] = Storage.Handle;
+            Google = new GoogleDriveService(this);
+            services[GoogleDriveService.Host] = Google.Handle;
             listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
         }
 
@@ -52,6 +54,13 @@ namespace CloudStub
         public IList<Account> Accounts { get; private set; }
 
         public StorageService Storage { get; private set; }
+
+        public GoogleDriveService Google { get; private set; }
+
+        /// <summary>
+        /// The authorization codes that the drives' token endpoints accept, and whose they are.
+        /// </summary>
+        public Dictionary<string, Account> Codes { get; } = new Dictionary<string, Account>();
 
         /// <summary>
         /// While set, the account service answers 503 to all but its maintenance check.

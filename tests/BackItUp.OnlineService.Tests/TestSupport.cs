@@ -16,6 +16,7 @@ namespace BackItUp.OnlineService.Tests
     {
         public const string Email = "ann@example.com";
         public const string Password = "secret";
+        public const string Code = "code-from-the-drive";
 
         public static readonly StubServer Server;
 
@@ -26,7 +27,10 @@ namespace BackItUp.OnlineService.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             Server = new StubServer(port, new[] { new Account(Email, Password, "Ann", "Lee") });
+            Server.Codes[Code] = Server.Accounts[0];
             Server.Start();
+            BackItUp.Network.Common.CloudClientKeys.ClientId = "client";
+            BackItUp.Network.Common.CloudClientKeys.ClientSecret = "secret";
             Environment.SetEnvironmentVariable("BACKITUP_SERVER", "http://127.0.0.1:" + port);
         }
     }

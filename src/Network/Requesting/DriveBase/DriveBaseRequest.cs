@@ -35,7 +35,7 @@ namespace BackItUp.Network.Requesting.DriveBase
             this.method = method;
             this.contentType = contentType;
             var token = GetToken();
-            if (!string.IsNullOrEmpty(token))
+            if (!string.IsNullOrWhiteSpace(token))
             {
                 requestHeaders.Add(new System.Collections.Generic.KeyValuePair<string, string>(AuthorizationKey, token));
             }
