@@ -46,6 +46,9 @@ namespace CloudStub
             services[AccountService.StorageHost] = Storage.Handle;
             Google = new GoogleDriveService(this);
             services[GoogleDriveService.Host] = Google.Handle;
+            OneDrive = new OneDriveService(this);
+            services[OneDriveService.Host] = OneDrive.Handle;
+            services[OneDriveService.LoginHost] = OneDrive.Handle;
             listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
         }
 
@@ -56,6 +59,8 @@ namespace CloudStub
         public StorageService Storage { get; private set; }
 
         public GoogleDriveService Google { get; private set; }
+
+        public OneDriveService OneDrive { get; private set; }
 
         /// <summary>
         /// The authorization codes that the drives' token endpoints accept, and whose they are.

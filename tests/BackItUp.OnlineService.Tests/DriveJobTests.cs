@@ -26,10 +26,10 @@ namespace BackItUp.OnlineService.Tests
             return path;
         }
 
-        protected ICloudService Connect(string code = Stub.Code)
+        protected ICloudService Connect()
         {
             var service = CloudServiceFactory.CreateCloudService(NewFolderPath(), Provider);
-            service.SetToken(code);
+            service.SetToken(Stub.Code);
             AccountTests.Subscribe(service);
             return service;
         }

@@ -14,9 +14,10 @@ namespace BackItUp.OnlineService.Tests
     /// </summary>
     static class Stub
     {
-        public const string Email = "ann@example.com";
-        public const string Password = "secret";
-        public const string Code = "code-from-the-drive";
+        // Not constants, so that any use of them starts the server first.
+        public static readonly string Email = "ann@example.com";
+        public static readonly string Password = "secret";
+        public static readonly string Code = "code-from-the-drive";
 
         public static readonly StubServer Server;
 
