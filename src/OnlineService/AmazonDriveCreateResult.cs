@@ -4,7 +4,7 @@ namespace BackItUp.OnlineService
 {
     class AmazonDriveUploadParameter : IUploadParameter
     {
-        public bool IsCreated { get { return string.IsNullOrEmpty(CloudId); } }
+        public bool IsCreated { get { return !string.IsNullOrEmpty(CloudId); } }
 
         public string CloudId { get; set; }
         public string FileUri { get; set; }

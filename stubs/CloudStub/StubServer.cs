@@ -49,6 +49,10 @@ namespace CloudStub
             OneDrive = new OneDriveService(this);
             services[OneDriveService.Host] = OneDrive.Handle;
             services[OneDriveService.LoginHost] = OneDrive.Handle;
+            Amazon = new AmazonDriveService(this);
+            services[AmazonDriveService.ApiHost] = Amazon.Handle;
+            services[AmazonDriveService.MetadataHost] = Amazon.Handle;
+            services[AmazonDriveService.ContentHost] = Amazon.Handle;
             listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
         }
 
@@ -61,6 +65,8 @@ namespace CloudStub
         public GoogleDriveService Google { get; private set; }
 
         public OneDriveService OneDrive { get; private set; }
+
+        public AmazonDriveService Amazon { get; private set; }
 
         /// <summary>
         /// The authorization codes that the drives' token endpoints accept, and whose they are.
