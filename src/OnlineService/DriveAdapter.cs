@@ -190,7 +190,8 @@ namespace BackItUp.OnlineService
 
         /// <summary>
         /// Queues a token request; its token becomes the adapter's. A grant that the server refuses
-        /// fails as NotAuthorize, so that the stored grant is dropped.
+        /// (400, or 401 as for any request) fails as NotAuthorize, so that the stored grant is
+        /// dropped.
         /// </summary>
         protected void QueueToken(Request request, Func<TokenResponse> getToken, string refreshToken, Action<CloudServiceWithDataEventArgs<IToken>> callback)
         {
@@ -200,10 +201,10 @@ namespace BackItUp.OnlineService
                 Token = reply == null ? null : new DriveToken(reply.AccessToken, reply.TokenType, reply.RefreshToken ?? refreshToken,
                     reply.ExpiresIn, CloudClientKeys.ClientId, CloudClientKeys.ClientSecret);
                 var args = GetCloudEventArgs(request.Response, e, Token, "Get token failed");
-                if (args.Exception != null && request.Response.Exception == null)
+                if (args.Exception != null && args.Exception.ServiceError == (ServerErrors)HttpStatusCode.BadRequest)
                 {
                     args = new CloudServiceWithDataEventArgs<IToken>(null, false, args.IsCancelled,
-                        new CloudServiceException(OnlineServiceErrors.NotAuthorize, args.Exception.Message, args.Exception.DebugMessage));
+                        new CloudServiceException(OnlineServiceErrors.NotAuthorize, args.Exception.Message, args.Exception.DebugMessage) { ServiceError = args.Exception.ServiceError });
                 }
                 callback?.Invoke(args);
             });

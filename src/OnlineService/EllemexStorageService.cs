@@ -438,7 +438,7 @@ namespace BackItUp.OnlineService
             // The BSTR is zeroed before it is freed. The returned string is an ordinary managed
             // string.
             IntPtr bstr = Marshal.SecureStringToBSTR(password);
-            string passwordStr = Marshal.PtrToStringAuto(bstr);
+            string passwordStr = Marshal.PtrToStringBSTR(bstr);
             Marshal.ZeroFreeBSTR(bstr);
             return passwordStr;
         }

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Text;
+using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 
@@ -34,6 +34,7 @@ namespace CloudStub
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, Action<Exchange>> services = new Dictionary<string, Action<Exchange>>();
+        private ProxyFront proxy;
 
         public StubServer(int port, IEnumerable<Account> accounts)
         {
@@ -53,7 +54,6 @@ namespace CloudStub
             services[AmazonDriveService.ApiHost] = Amazon.Handle;
             services[AmazonDriveService.MetadataHost] = Amazon.Handle;
             services[AmazonDriveService.ContentHost] = Amazon.Handle;
-            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
         }
 
         public int Port { get; private set; }
@@ -79,7 +79,8 @@ namespace CloudStub
         public string MaintenanceMessage { get; set; }
 
         /// <summary>
-        /// With these set, the server acts as a proxy that wants them (Basic) on every request.
+        /// With these set before Start, the server answers as a proxy that wants them (Basic) on
+        /// every request.
         /// </summary>
         public string ProxyUserName { get; set; }
         public string ProxyPassword { get; set; }
@@ -91,12 +92,27 @@ namespace CloudStub
 
         public void Start()
         {
+            int innerPort = Port;
+            if (ProxyUserName != null)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                innerPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                proxy = new ProxyFront(Port, innerPort, ProxyUserName, ProxyPassword);
+                proxy.Start();
+            }
+            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", innerPort));
             listener.Start();
             new Thread(Listen) { IsBackground = true, Name = "CloudStub" }.Start();
         }
 
         public void Dispose()
         {
+            if (proxy != null)
+            {
+                proxy.Stop();
+            }
             listener.Close();
         }
 
@@ -132,11 +148,7 @@ namespace CloudStub
             try
             {
                 Action<Exchange> service;
-                if (!IsProxyAuthorized(context.Request.Headers["Proxy-Authorization"]))
-                {
-                    exchange.Send(407, new byte[0], "text/plain", "Proxy-Authenticate: Basic realm=\"CloudStub\"");
-                }
-                else if (services.TryGetValue(exchange.Host, out service))
+                if (services.TryGetValue(exchange.Host, out service))
                 {
                     exchange.Body.ToString();
                     lock (Locker)
@@ -160,16 +172,6 @@ namespace CloudStub
                 {
                 }
             }
-        }
-
-        private bool IsProxyAuthorized(string header)
-        {
-            if (ProxyUserName == null)
-            {
-                return true;
-            }
-            var expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(ProxyUserName + ":" + ProxyPassword));
-            return header == expected;
         }
     }
 }

@@ -23,16 +23,26 @@ namespace BackItUp.OnlineService.Tests
 
         static Stub()
         {
+            Server = NewServer(null, null);
+            BackItUp.Network.Common.CloudClientKeys.ClientId = "client";
+            BackItUp.Network.Common.CloudClientKeys.ClientSecret = "secret";
+            Environment.SetEnvironmentVariable("BACKITUP_SERVER", "http://127.0.0.1:" + Server.Port);
+        }
+
+        /// <summary>
+        /// A started server on a free port with the test account and code; a proxy when the proxy
+        /// credentials are given.
+        /// </summary>
+        public static StubServer NewServer(string proxyUserName, string proxyPassword)
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Server = new StubServer(port, new[] { new Account(Email, Password, "Ann", "Lee") });
-            Server.Codes[Code] = Server.Accounts[0];
-            Server.Start();
-            BackItUp.Network.Common.CloudClientKeys.ClientId = "client";
-            BackItUp.Network.Common.CloudClientKeys.ClientSecret = "secret";
-            Environment.SetEnvironmentVariable("BACKITUP_SERVER", "http://127.0.0.1:" + port);
+            var server = new StubServer(port, new[] { new Account(Email, Password, "Ann", "Lee") }) { ProxyUserName = proxyUserName, ProxyPassword = proxyPassword };
+            server.Codes[Code] = server.Accounts[0];
+            server.Start();
+            return server;
         }
     }
 

@@ -41,7 +41,10 @@ namespace BackItUp.Network.Http
 
         public byte[] PartData { get; private set; }
 
-        public ICredentials ProxyCredentials { get; set; }
+        /// <summary>
+        /// Sent (Basic) to the proxy with each request that goes through one.
+        /// </summary>
+        public NetworkCredential ProxyCredentials { get; set; }
 
         public static string MapUri(string uri)
         {
@@ -99,10 +102,10 @@ namespace BackItUp.Network.Http
                 throw new WebException("The request was aborted", WebExceptionStatus.RequestCanceled);
             }
             webRequest.Method = request.Method.ToUpperInvariant();
-            var proxyUri = GetProxyUri(webRequest);
-            if (ProxyCredentials != null && proxyUri != webRequest.RequestUri)
+            if (ProxyCredentials != null && GetProxyUri(webRequest) != webRequest.RequestUri)
             {
-                webRequest.Proxy = new WebProxy(proxyUri) { Credentials = ProxyCredentials };
+                webRequest.Headers.Add("Proxy-Authorization", "Basic " +
+                    Convert.ToBase64String(Encoding.UTF8.GetBytes(ProxyCredentials.UserName + ":" + ProxyCredentials.Password)));
             }
             if (request.ContentType != null)
             {
@@ -137,10 +140,8 @@ namespace BackItUp.Network.Http
             {
                 webResponse = (HttpWebResponse)ex.Response;
             }
-            using (webResponse)
-            {
-                return ReadResponse(webResponse);
-            }
+            // Only the body is closed, so that the reply's status stays readable.
+            return ReadResponse(webResponse);
         }
 
         private void WriteBody(HttpRequest request)

@@ -22,7 +22,7 @@ namespace BackItUp.Network.Requesting
         private Request running;
         private HttpConnection runningConnection;
         private bool isRunningCancelled;
-        private ICredentials proxyCredentials;
+        private NetworkCredential proxyCredentials;
 
         public RequestQueue()
         {
