@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -77,14 +76,8 @@ namespace BackItUp.OnlineService.Tests
                 StorageTests.NewFolder(folder, name);
             }
 
-            var names = new List<string>();
-            int pages = 0;
-            for (var paging = folder.PagingAdapter.First(2, 0); paging != null; pages++)
-            {
-                var page = Wait.ForCallback<CloudServiceWithDataEventArgs<ChildrenParameters>>(done => folder.GetChildrenAsync(done, paging));
-                names.AddRange(page.Data.Children.Select(child => child.Name));
-                paging = page.Data.NextPagingEntry;
-            }
+            int pages;
+            var names = StorageTests.ReadAllPages(folder, 2, out pages);
             Assert.Equal(new[] { "a", "b", "c", "d", "e" }, names.OrderBy(name => name));
             Assert.Equal(3, pages);
 

@@ -56,6 +56,22 @@ namespace BackItUp.OnlineService.Tests
             return file;
         }
 
+        /// <summary>
+        /// The names of a folder's children, read page by page until NextPagingEntry is null.
+        /// </summary>
+        internal static List<string> ReadAllPages(ICloudFolder folder, int pageSize, out int pages)
+        {
+            var names = new List<string>();
+            pages = 0;
+            for (var paging = folder.PagingAdapter.First(pageSize, 0); paging != null; pages++)
+            {
+                var page = Wait.ForCallback<CloudServiceWithDataEventArgs<ChildrenParameters>>(done => folder.GetChildrenAsync(done, paging));
+                names.AddRange(page.Data.Children.Select(child => child.Name));
+                paging = page.Data.NextPagingEntry;
+            }
+            return names;
+        }
+
         internal static byte[] RandomBytes(int count)
         {
             var data = new byte[count];
@@ -96,14 +112,8 @@ namespace BackItUp.OnlineService.Tests
                 NewFolder(folder, name);
             }
 
-            var names = new List<string>();
-            int pages = 0;
-            for (var paging = folder.PagingAdapter.First(2, 0); paging != null; pages++)
-            {
-                var page = Wait.ForCallback<CloudServiceWithDataEventArgs<ChildrenParameters>>(done => folder.GetChildrenAsync(done, paging));
-                names.AddRange(page.Data.Children.Select(child => child.Name));
-                paging = page.Data.NextPagingEntry;
-            }
+            int pages;
+            var names = ReadAllPages(folder, 2, out pages);
             Assert.Equal(new[] { "a b&c", "b", "c", "d", "e" }, names);
             Assert.Equal(3, pages);
 
