@@ -73,6 +73,11 @@ namespace CloudStub
                         var refusal = latin1.GetBytes("HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"CloudStub\"\r\n" +
                             "Content-Length: 0\r\nConnection: close\r\n\r\n");
                         stream.Write(refusal, 0, refusal.Length);
+                        // What the client still sends is read, so that closing does not reset the
+                        // connection before the client has read the refusal.
+                        client.Client.Shutdown(SocketShutdown.Send);
+                        stream.ReadTimeout = 2000;
+                        stream.CopyTo(Stream.Null);
                         return;
                     }
                     var requestLine = lines[0].Split(' ');
@@ -94,6 +99,17 @@ namespace CloudStub
                         backendStream.Write(bytes, 0, bytes.Length);
                         long length = long.Parse(headers["Content-Length"].FirstOrDefault() ?? "0");
                         var upload = Task.Run(() => Copy(stream, backendStream, length));
+                        string reply;
+                        do
+                        {
+                            // Each reply head goes on, a final one saying that the connection closes.
+                            reply = ReadHead(backendStream);
+                            var replyLines = reply.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
+                                .Where(line => !line.StartsWith("Connection:", StringComparison.OrdinalIgnoreCase));
+                            bytes = latin1.GetBytes(string.Join("\r\n", replyLines) + (reply.StartsWith("HTTP/1.1 100") ? "" : "\r\nConnection: close") + "\r\n\r\n");
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                        while (reply.StartsWith("HTTP/1.1 100"));
                         backendStream.CopyTo(stream);
                         upload.Wait(TimeSpan.FromSeconds(5));
                     }
