@@ -190,8 +190,7 @@ namespace BackItUp.OnlineService
 
         /// <summary>
         /// Queues a token request; its token becomes the adapter's. A grant that the server refuses
-        /// (400, or 401 as for any request) fails as NotAuthorize, so that the stored grant is
-        /// dropped.
+        /// fails as NotAuthorize, so that the stored grant is dropped.
         /// </summary>
         protected void QueueToken(Request request, Func<TokenResponse> getToken, string refreshToken, Action<CloudServiceWithDataEventArgs<IToken>> callback)
         {
@@ -200,13 +199,7 @@ namespace BackItUp.OnlineService
                 var reply = request.Response.IsSucceeded ? getToken() : null;
                 Token = reply == null ? null : new DriveToken(reply.AccessToken, reply.TokenType, reply.RefreshToken ?? refreshToken,
                     reply.ExpiresIn, CloudClientKeys.ClientId, CloudClientKeys.ClientSecret);
-                var args = GetCloudEventArgs(request.Response, e, Token, "Get token failed");
-                if (args.Exception != null && args.Exception.ServiceError == (ServerErrors)HttpStatusCode.BadRequest)
-                {
-                    args = new CloudServiceWithDataEventArgs<IToken>(null, false, args.IsCancelled,
-                        new CloudServiceException(OnlineServiceErrors.NotAuthorize, args.Exception.Message, args.Exception.DebugMessage) { ServiceError = args.Exception.ServiceError });
-                }
-                callback?.Invoke(args);
+                callback?.Invoke(GetCloudEventArgs(request.Response, e, Token, "Get token failed", true));
             });
         }
 
@@ -236,7 +229,10 @@ namespace BackItUp.OnlineService
             return context;
         }
 
-        protected CloudServiceWithDataEventArgs<T> GetCloudEventArgs<T>(Response response, ReadyEventArgs readyArgs, T data, string message)
+        /// <summary>
+        /// A 401 fails as NotAuthorize, and so does a 400 to a grant (the token endpoint's refusal).
+        /// </summary>
+        protected CloudServiceWithDataEventArgs<T> GetCloudEventArgs<T>(Response response, ReadyEventArgs readyArgs, T data, string message, bool isGrant = false)
         {
             CloudServiceException exception = null;
             if (!response.IsSucceeded)
@@ -248,7 +244,8 @@ namespace BackItUp.OnlineService
                 else
                 {
                     int code = ((DriveBaseResponse)response).Code;
-                    exception = new CloudServiceException(code == (int)HttpStatusCode.Unauthorized ? OnlineServiceErrors.NotAuthorize : OnlineServiceErrors.ServerError,
+                    bool refused = code == (int)HttpStatusCode.Unauthorized || (isGrant && code == (int)HttpStatusCode.BadRequest);
+                    exception = new CloudServiceException(refused ? OnlineServiceErrors.NotAuthorize : OnlineServiceErrors.ServerError,
                         GetErrorMessage(response) ?? message, string.Format("{0} error {1}", message, code));
                     exception.ServiceError = (ServerErrors)code;
                 }

@@ -71,7 +71,7 @@ namespace CloudStub
                     if (headers["Proxy-Authorization"].FirstOrDefault() != expected)
                     {
                         var refusal = latin1.GetBytes("HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"CloudStub\"\r\n" +
-                            "Content-Length: 0\r\nConnection: close\r\n\r\n");
+                            "Content-Length: 0\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                         stream.Write(refusal, 0, refusal.Length);
                         // What the client still sends is read, so that closing does not reset the
                         // connection before the client has read the refusal.
@@ -102,11 +102,12 @@ namespace CloudStub
                         string reply;
                         do
                         {
-                            // Each reply head goes on, a final one saying that the connection closes.
+                            // Each reply head goes on, a final one saying that the connection closes (Mono reads
+                            // Proxy-Connection from a proxy).
                             reply = ReadHead(backendStream);
                             var replyLines = reply.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
-                                .Where(line => !line.StartsWith("Connection:", StringComparison.OrdinalIgnoreCase));
-                            bytes = latin1.GetBytes(string.Join("\r\n", replyLines) + (reply.StartsWith("HTTP/1.1 100") ? "" : "\r\nConnection: close") + "\r\n\r\n");
+                                .Where(line => !line.StartsWith("Connection:", StringComparison.OrdinalIgnoreCase) && !line.StartsWith("Proxy-Connection:", StringComparison.OrdinalIgnoreCase));
+                            bytes = latin1.GetBytes(string.Join("\r\n", replyLines) + (reply.StartsWith("HTTP/1.1 100") ? "" : "\r\nConnection: close\r\nProxy-Connection: close") + "\r\n\r\n");
                             stream.Write(bytes, 0, bytes.Length);
                         }
                         while (reply.StartsWith("HTTP/1.1 100"));

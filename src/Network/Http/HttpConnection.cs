@@ -16,7 +16,7 @@ namespace BackItUp.Network.Http
     /// </summary>
     internal class HttpConnection
     {
-        public const string ServerSetting = "BACKITUP_SERVER";
+        private const string ServerSetting = "BACKITUP_SERVER";
         private const string Https = "https://";
         private const int PartSize = 64 * 1024;
 
@@ -46,7 +46,7 @@ namespace BackItUp.Network.Http
         /// </summary>
         public NetworkCredential ProxyCredentials { get; set; }
 
-        public static string MapUri(string uri)
+        private static string MapUri(string uri)
         {
             string server = Environment.GetEnvironmentVariable(ServerSetting);
             if (string.IsNullOrEmpty(server) || !uri.StartsWith(Https, StringComparison.OrdinalIgnoreCase))
@@ -65,7 +65,8 @@ namespace BackItUp.Network.Http
                 return response;
             }
 
-            var args = new ProxyAuthRequiredEventArgs { ProxyUri = GetProxyUri(webRequest).AbsoluteUri, ProxyName = GetProxyUri(webRequest).Host };
+            var proxyUri = GetProxyUri(webRequest);
+            var args = new ProxyAuthRequiredEventArgs { ProxyUri = proxyUri.AbsoluteUri, ProxyName = proxyUri.Host };
             ProxyAuthRequired(this, args);
             if (string.IsNullOrEmpty(args.ProxyUserName) || args.ProxyPassword == null || args.ProxyPassword.Length == 0)
             {
