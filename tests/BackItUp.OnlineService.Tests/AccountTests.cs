@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using BackItUp.Network.Common;
 using Xunit;
@@ -161,6 +162,13 @@ namespace BackItUp.OnlineService.Tests
             Assert.Equal("c;d%e", loaded.LoadProperty("a:b"));
             Assert.Equal("1", loaded.LoadProperty("plain"));
             Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void ADictionaryWithAnEmptyValueComesBackFromItsText()
+        {
+            var dict = new Dictionary<string, string> { { "a", "" }, { "b", "x=1" } };
+            Assert.Equal(dict, DictionaryConvert.GetDict(DictionaryConvert.DictToString(dict)));
         }
     }
 }

@@ -36,7 +36,7 @@ namespace BackItUp.Network.Common
                 return null;
 
             var dict = new Dictionary<string, string>();
-            var temp = text.Split(new[] { ',', '=' }, StringSplitOptions.RemoveEmptyEntries);
+            var temp = text.Split(new[] { ',', '=' }, StringSplitOptions.None);
             for (int i = 0; i < temp.Length; i += 2)
             {
                 var key = Uri.UnescapeDataString(temp[i]);
