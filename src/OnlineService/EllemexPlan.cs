@@ -100,11 +100,12 @@ namespace BackItUp.OnlineService
     }
 
     /// <summary>
-    /// Has no JsonProperty mapping. It is built only through its internal constructor, and its
-    /// values are fixed afterwards.
+    /// Has no JsonProperty mapping. It is built only through its internal constructor, which JSON
+    /// fills by the parameter names, and its values are fixed afterwards.
     /// </summary>
     public class PlanPrice
     {
+        [JsonConstructor]
         internal PlanPrice(string currency, float monthly, float yearly, string monthly_formatted, string yearly_formatted)
         {
             this.Currency = currency;

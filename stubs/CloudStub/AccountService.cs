@@ -166,7 +166,8 @@ namespace CloudStub
                 ["provider"] = "storage",
                 ["type"] = "storage",
                 ["state"] = "active",
-                ["plan"] = new JObject { ["id"] = 1001, ["name"] = "Free", ["details"] = new JObject { ["capacity"] = Capacity, ["all_features"] = false } },
+                ["plan"] = new JObject { ["id"] = 1001, ["name"] = "Free", ["details"] = new JObject { ["capacity"] = Capacity, ["all_features"] = false },
+                    ["price"] = new JObject { ["currency"] = "USD", ["monthly"] = 0, ["yearly"] = 0, ["monthly_formatted"] = "$0", ["yearly_formatted"] = "$0" } },
                 ["space"] = new JObject { ["capacity"] = Capacity, ["used"] = used, ["free"] = Capacity - used }
             };
         }

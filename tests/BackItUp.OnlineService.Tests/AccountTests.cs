@@ -70,6 +70,7 @@ namespace BackItUp.OnlineService.Tests
             Assert.Equal(Stub.Email, service.UserService.User.Email);
             Assert.Equal(CloudStub.AccountService.Capacity, service.UserService.Subscription.TotalSpace);
             Assert.False(service.UserService.Subscription.IsPaidVersion);
+            Assert.Equal("USD", ((Subscription)service.UserService.Subscription).Plan.Price.Currency);
 
             Assert.NotNull(service.UserService.Properties.LoadProperty("RefreshToken"));
             Assert.True(Subscribe(service).IsSucceeded);
