@@ -76,7 +76,7 @@ namespace CloudStub
                 return;
             }
             var drive = DriveOf(account);
-            var path = exchange.Path.StartsWith("/v1.0/") ? exchange.Path.Substring("/v1.0/".Length).TrimStart('/') : string.Empty;
+            var path = exchange.Path.StartsWith("/v1.0/") ? exchange.Path.Substring("/v1.0/".Length) : string.Empty;
             var child = childRegex.Match(path);
             var items = Regex.Match(path, "^me/drive/items/([^/]+)(/children)?$");
             if (path == "me")

@@ -85,6 +85,21 @@ namespace BackItUp.OnlineService.Tests
             Assert.Equal(6, request.StreamLength);
             Assert.Contains(request.HttpRequest.Headers, header => header.Key == "Content-Range" && header.Value == "bytes 4-9/10");
             Assert.DoesNotContain(request.HttpRequest.Headers, header => header.Key == "Authorization");
+
+            stream.Position = 0;
+            request = new UploadLargeFileRequest(new OneDriveStatus(), "https://upload.example/session", null, "4-", stream);
+            Assert.Equal(6, request.StreamLength);
+            stream.Position = 4;
+            request = new UploadLargeFileRequest(new OneDriveStatus(), "https://upload.example/session", null, 4, stream);
+            request.Encode();
+            Assert.Equal(6, request.RequestStreams.Length);
+            Assert.Contains(request.HttpRequest.Headers, header => header.Key == "Content-Range" && header.Value == "bytes 4-9/10");
+        }
+
+        [Fact]
+        public void SearchTextIsQuotedAndEscapedInTheAddress()
+        {
+            Assert.EndsWith("/v1.0/me/drive/root/search(q='it%27%27s%20a%26b')", new SearchItemsRequest(new OneDriveStatus(), "it's a&b").Uri);
         }
     }
 }

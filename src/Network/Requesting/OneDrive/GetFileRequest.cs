@@ -4,12 +4,11 @@ using System;
 namespace BackItUp.Network.Requesting.OneDrive
 {
     /// <summary>
-    /// Fetches a single item by id; this pattern starts with a slash, unlike the other drive paths
-    /// here.
+    /// Fetches a single item by id.
     /// </summary>
     class GetFileRequest : OneDriveRequest
     {
-        const string ApiUri = "/me/drive/items/{0}";
+        const string ApiUri = "me/drive/items/{0}";
         public GetFileRequest(OneDriveStatus oneDriveStatus, string itemId, RequestPriority priority = RequestPriority.Normal)
             : base(oneDriveStatus, priority)
         {

@@ -1,6 +1,7 @@
 using BackItUp.Network.Common;
 using BackItUp.Network.Http;
 using BackItUp.Network.Requesting.DriveBase;
+using BackItUp.OnlineService;
 using System;
 
 namespace BackItUp.Network.Requesting.OneDrive
@@ -13,7 +14,7 @@ namespace BackItUp.Network.Requesting.OneDrive
 	/// </summary>
 	internal class SearchItemsRequest : OneDriveRequest
 	{
-		private const string ApiUri = @"/me/drive/root/search(q='{0}')";
+		private const string ApiUri = @"me/drive/root/search(q='{0}')";
 		private const string maxResultsParameter = "top";
 
 		public int? MaxResults { get; set; }
@@ -22,7 +23,7 @@ namespace BackItUp.Network.Requesting.OneDrive
 		public SearchItemsRequest(OneDriveStatus oneDriveStatus, string searchcrit,int maxResult=-1,RequestPriority priority = RequestPriority.Normal) : base(oneDriveStatus, priority, "get", null)
 		{
 			Q = searchcrit;
-			Q.Trim();
+			Q = Q.Trim();
 
 			// -1 means no top parameter. Any other value, including 0, is sent.
 			if (maxResult != -1)
@@ -32,8 +33,9 @@ namespace BackItUp.Network.Requesting.OneDrive
 
 			var path = FormatDriveServerUri(null);
 			// For example, text report with maxResult 50 gives
-			// .../me/drive/root/search(q='report') with top=50 appended.
-			Uri = path + string.Format(ApiUri, Q);
+			// .../me/drive/root/search(q='report') with top=50 appended. Quotes in the text are
+			// doubled and the text is escaped, as for a child's name in an address.
+			Uri = path + string.Format(ApiUri, System.Uri.EscapeDataString(OneDriveAdapter.EscapeFilterValue(Q)));
 			AppentQuery();
 		}
 

@@ -48,17 +48,17 @@ namespace BackItUp.Network.Requesting.OneDrive
 			byte[] buffer = new byte[MAXBYTES];
 			// Read may return fewer bytes than asked, so StreamLength, not MAXBYTES, sizes the
 			// range headers.
-			StreamLength = stream.Read(buffer, start, MAXBYTES);
+			StreamLength = stream.Read(buffer, 0, MAXBYTES);
 
-			memoryStream = new MemoryStream(buffer);
+			memoryStream = new MemoryStream(buffer, 0, (int)StreamLength);
 
 			RequestStreams = new StreamCollection(memoryStream);
 
 			if (start >= 0)
 			{
-				// For example, start 0 with 1,000 bytes read covers bytes 0 to 999 of
+				// For example, start 1,000 with 1,000 bytes read covers bytes 1,000 to 1,999 of
 				// stream.Length.
-				ContentRangeHelper crh = new ContentRangeHelper(new RangeHelper(start, StreamLength - 1), stream.Length);
+				ContentRangeHelper crh = new ContentRangeHelper(new RangeHelper(start, start + StreamLength - 1), stream.Length);
 				RemoveAuthorizationHeader();        //can't with the authorization header, or will meet error: the HTTP header contains another invalid header.
 				requestHeaders.Add(new KeyValuePair<string, string>("Content-Length", StreamLength.ToString()));
 				requestHeaders.Add(new KeyValuePair<string, string>("Content-Range", crh.ToString()));
@@ -75,13 +75,12 @@ namespace BackItUp.Network.Requesting.OneDrive
 			if (rangeHelper.Start >= 0)
 			{
 				byte[] buffer = new byte[MAXBYTES];
-				int offset = 0;
 				if(stream.Position != rangeHelper.Start)
 				{
-					offset = (int)(rangeHelper.Start - stream.Position);    //just use for aes stream, base stream must be seeking supported
+					stream.Position = rangeHelper.Start;    //the stream must support seeking
 				}
 
-				StreamLength = stream.Read(buffer, offset, MAXBYTES);   
+				StreamLength = stream.Read(buffer, 0, MAXBYTES);   
 
 				rangeHelper.End = rangeHelper.Start + StreamLength - 1;
 
