@@ -286,9 +286,8 @@ namespace BackItUp.OnlineService
 
 		void OnChildCreated(CloudServiceWithDataEventArgs<ICreateResult> eArg)
 		{
-			// Unlike the callback version, this assumes the created File is a CloudFile and is not
-			// null.
-			if (eArg.IsSucceeded && eArg.Data != null)
+			// As in the callback version, the created file is stamped only when it is a CloudFile.
+			if (eArg.IsSucceeded && eArg.Data != null && eArg.Data.File is CloudFile)
 			{
 				(eArg.Data.File as CloudFile).CloudUsage = this.CloudUsage;
 			}

@@ -943,7 +943,7 @@ namespace BackItUp.OnlineService
             {
                 var context = (response.Context as StreamRequestContext<UploadItemRequest, CloudServiceWithDataEventArgs<ICloudFile>>);
                 response.OnReady -= OnUploadFileReady;
-                response.OnProgressing -= OnUploadFileProgressing;
+                context.Request.OnProgressing -= OnUploadFileProgressing;
                 var args = GetCloudEventArgs(response, eArgs, context.CloudFile, "Upload file failed");
                 if (context.RequestFinishedCallback != null)
                 {
@@ -1097,7 +1097,7 @@ namespace BackItUp.OnlineService
                 {
                     // Example: message "Get file failed", code 404, message "NotFound", detail
                     // code 7 and an empty detail give "Get file failed error 404-NotFound-7-".
-                    var errorMessage = string.Format(message + " error {0}-{1}-{2}-{3}", response.Code, response.Message,
+                    var errorMessage = message + string.Format(" error {0}-{1}-{2}-{3}", response.Code, response.Message,
                         response.DetailCode, response.DetailMessage);
                     exception = new CloudServiceException(OnlineServiceErrors.ServerError,
                         string.IsNullOrEmpty(response.DetailMessage) ? response.Message : response.DetailMessage,

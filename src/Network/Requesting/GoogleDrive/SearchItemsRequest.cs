@@ -15,7 +15,7 @@ namespace BackItUp.Network.Requesting.GoogleDrive
                 : base(googleDriveStatus, priority, "get")
         {
             Q = searchcrit;
-            Q.Trim();
+            Q = Q.Trim();
 
             // Trashed items are always excluded. Because the clause is joined with "and",
             // searchcrit must be a complete query expression.
