@@ -66,7 +66,7 @@ namespace BackItUp.Network.Requesting.GoogleDrive
 
             // The Z is literal and the value is not converted, so modificationTime should already
             // be UTC; e.g. 14:05:09.3 gives "...T14:05:09.300Z".
-            File.ModifiedDateRaw = modificationTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+            File.ModifiedDateRaw = modificationTime.ToString(DriveBaseConst.TimestampTemplate);
 
             File.MimeType = contentType;
             // Parents is set only when a parent id is given. Otherwise it stays null.

@@ -16,10 +16,10 @@ namespace BackItUp.Network.Requesting.GoogleDrive
             base.Decode();
             if (IsSucceeded)
             {
-                var o = HttpResponse as JSonResponse;
-                if (o != null && o.Object != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
-                    this.FileList = o.Object.ToObject<FileList>();
+                    this.FileList = jsonRes.Object.ToObject<FileList>();
                 }
             }
         }

@@ -15,14 +15,13 @@ namespace BackItUp.Network.Requesting.GoogleDrive
         {
             Uri = location;
             // This header is what makes the PUT a status query rather than an upload.
-            requestHeaders.Add(new KeyValuePair<string, string>("Content-Range", FormatContentRange(size)));
+            requestHeaders.Add(new KeyValuePair<string, string>(GoogleConst.requestHeaderContentRange, FormatContentRange(size)));
         }
 
         private string FormatContentRange(long size)
         {
             // No byte range is given, only the total size of the upload.
-            var contentRange = new ContentRangeHelper(null, size);
-            return contentRange.ToString();
+            return new ContentRangeHelper(null, size).ToString();
         }
 
         internal override void CreateResponse()

@@ -1,5 +1,6 @@
 using BackItUp.Network.Common;
 using System;
+using System.Net;
 
 namespace BackItUp.Network.Requesting.GoogleDrive
 {
@@ -24,7 +25,7 @@ namespace BackItUp.Network.Requesting.GoogleDrive
             if (IsSucceeded)
             {
                 // On success, the Range header tells which bytes the server already holds.
-                var range = RangeHelper.Parse(GetResponseHeader("Range"));
+                var range = RangeHelper.Parse(GetResponseHeader(GoogleConst.requestHeaderRange));
                 RangeStart = range.Start;
                 RangeEnd = range.End;
                 return;
@@ -32,7 +33,7 @@ namespace BackItUp.Network.Requesting.GoogleDrive
 
             // A 404 means the session is gone and the upload must restart. Any other failure
             // leaves NeedRestart false.
-            NeedRestart = Code == 404;
+            NeedRestart = Code == (int)HttpStatusCode.NotFound;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace BackItUp.Network.Requesting.GoogleDrive
             this.Uri = FormatDriveServerUri() + ApiUri;
             // Reads the properties once to build the Uri. Changes made to them afterwards do not
             // reach the request.
-            AppentQuery();
+            AppendQuery();
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace BackItUp.Network.Requesting.GoogleDrive
         /// Appends only the parameters that are set, in this order: corpus, maxResults, pageToken,
         /// q.
         /// </summary>
-        private void AppentQuery()
+        private void AppendQuery()
         {
             if (Corpus.HasValue)
             {

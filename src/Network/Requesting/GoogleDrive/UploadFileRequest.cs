@@ -23,7 +23,7 @@ namespace BackItUp.Network.Requesting.GoogleDrive
                 // gives range 100-999 and StreamLength 900.
                 var byteRange = new RangeHelper(start, RequestStreams.Length - 1);
                 var contentRange = new ContentRangeHelper(byteRange, RequestStreams.Length);
-                requestHeaders.Add(new KeyValuePair<string, string>("Content-Range", contentRange.ToString()));
+                requestHeaders.Add(new KeyValuePair<string, string>(GoogleConst.requestHeaderContentRange, contentRange.ToString()));
 
                 StreamLength = (RequestStreams.Length - start);
             }

@@ -22,10 +22,10 @@ namespace BackItUp.Network.Requesting.OneDrive
 
             if (IsSucceeded)
             {
-                var jsonObj = HttpResponse as JSonResponse;
-                if (jsonObj != null && jsonObj.Object != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
-                    About = (jsonObj.Object as JToken).ToObject<About>();
+                    About = jsonRes.Object.ToObject<About>();
                 }
             }
         }

@@ -17,10 +17,10 @@ namespace BackItUp.Network.Requesting.OneDrive
 
             if (IsSucceeded)
             {
-                var jsonObj = HttpResponse as JSonResponse;
-                if (jsonObj != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null)
                 {
-                    var jObj = jsonObj.Object;
+                    var jObj = jsonRes.Object;
                 }
             }
         }

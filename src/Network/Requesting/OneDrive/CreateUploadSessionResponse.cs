@@ -18,10 +18,10 @@ namespace BackItUp.Network.Requesting.OneDrive
 
             if (IsSucceeded)
             {
-                var jsonObj = HttpResponse as JSonResponse;
-                if (jsonObj != null && jsonObj.Object != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
-                    UploadSession = (jsonObj.Object as Newtonsoft.Json.Linq.JToken).ToObject<UploadSession>();
+                    UploadSession = jsonRes.Object.ToObject<UploadSession>();
                 }
             }
         }

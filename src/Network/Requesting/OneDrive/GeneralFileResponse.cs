@@ -27,10 +27,10 @@ namespace BackItUp.Network.Requesting.OneDrive
 
             if (IsSucceeded)
             {
-                var jsonObj = HttpResponse as JSonResponse;
-                if (jsonObj != null && jsonObj.Object != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
-                    File = ((Newtonsoft.Json.Linq.JToken)jsonObj.Object).ToObject<DriveItem>();
+                    File = jsonRes.Object.ToObject<DriveItem>();
                 }
             }
         }

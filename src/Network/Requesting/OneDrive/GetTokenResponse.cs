@@ -16,10 +16,10 @@ namespace BackItUp.Network.Requesting.OneDrive
 
             if (IsSucceeded)
             {
-                var jsonObj = HttpResponse as JSonResponse;
-                if (jsonObj != null && jsonObj.Object != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
-                    Token = (jsonObj.Object as Newtonsoft.Json.Linq.JToken).ToObject<OneDriveTokenResponse>();
+                    Token = jsonRes.Object.ToObject<OneDriveTokenResponse>();
                 }
             }
         }

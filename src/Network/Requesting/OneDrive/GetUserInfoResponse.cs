@@ -19,10 +19,10 @@ namespace BackItUp.Network.Requesting.OneDrive
 
             if (IsSucceeded)
             {
-                var jsonObj = HttpResponse as JSonResponse;
-                if (jsonObj != null && jsonObj.Object != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
-                    UserInfo = ((Newtonsoft.Json.Linq.JToken)jsonObj.Object).ToObject<Profile>();
+                    UserInfo = jsonRes.Object.ToObject<Profile>();
                 }
             }
         }

@@ -22,10 +22,10 @@ namespace BackItUp.Network.Requesting.OneDrive
 
             if (IsSucceeded)
             {
-                var jsonObj = HttpResponse as JSonResponse;
-                if (jsonObj != null && jsonObj.Object != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
-                    FileList = ((Newtonsoft.Json.Linq.JToken)jsonObj.Object).ToObject<FileList>();
+                    FileList = jsonRes.Object.ToObject<FileList>();
                 }
             }
         }

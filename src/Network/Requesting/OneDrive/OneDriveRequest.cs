@@ -9,10 +9,10 @@ namespace BackItUp.Network.Requesting.OneDrive
     class OneDriveRequest : DriveBaseRequest
     {	
         const string OneDriveServerUri = "https://graph.microsoft.com/v1.0/";
-		const string OneApiServerUri = "https://login.microsoftonline.com/common/";
+		const string OneDriveApiServerUri = "https://login.microsoftonline.com/common/";
 
         public OneDriveRequest(OneDriveStatus oneDriveStatus, RequestPriority prio, string method = "get", string contentType = null)
-            : base(oneDriveStatus, OneDriveServerUri, OneApiServerUri, prio, method, contentType)
+            : base(oneDriveStatus, OneDriveServerUri, OneDriveApiServerUri, prio, method, contentType)
         { }
 
         protected override string GetToken()

@@ -22,19 +22,19 @@ namespace BackItUp.Network.Requesting.OneDrive
             // Error is only filled in on failure and stays null when no JSON body was returned.
             if (!IsSucceeded)
             {
-                JSonResponse jsonStatusResult = HttpResponse as JSonResponse;
-                if (jsonStatusResult != null && jsonStatusResult.Object != null)
+                JSonResponse jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
                     try
                     {
                         // Handles the usual {"error":{...}} envelope; if that shape fails to bind,
                         // the whole body is read as the error.
-                        OneDriveResult result = (jsonStatusResult.Object as Newtonsoft.Json.Linq.JToken).ToObject<OneDriveResult>();
+                        OneDriveResult result = jsonRes.Object.ToObject<OneDriveResult>();
                         Error = result.Error;
                     }
                     catch(Newtonsoft.Json.JsonException)
                     { //sometimes onedrive will return a full OneDriveError object
-                        Error = (jsonStatusResult.Object as Newtonsoft.Json.Linq.JToken).ToObject<OneDriveError>();
+                        Error = jsonRes.Object.ToObject<OneDriveError>();
                     }
                 }
             }

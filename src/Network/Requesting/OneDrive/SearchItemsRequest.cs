@@ -36,7 +36,7 @@ namespace BackItUp.Network.Requesting.OneDrive
 			// .../me/drive/root/search(q='report') with top=50 appended. Quotes in the text are
 			// doubled and the text is escaped, as for a child's name in an address.
 			Uri = path + string.Format(ApiUri, System.Uri.EscapeDataString(OneDriveAdapter.EscapeFilterValue(Q)));
-			AppentQuery();
+			AppendQuery();
 		}
 
 		public SearchItemsRequest(OneDriveStatus oneDriveStatus, string nextPageUri, string token, RequestPriority priority = RequestPriority.Normal) : base(oneDriveStatus, priority, "get", null)
@@ -44,7 +44,7 @@ namespace BackItUp.Network.Requesting.OneDrive
 			Uri = nextPageUri;
 		}
 
-		private void AppentQuery()
+		private void AppendQuery()
 		{
 			if (MaxResults != null)
 			{

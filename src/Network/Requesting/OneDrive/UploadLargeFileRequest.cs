@@ -58,10 +58,10 @@ namespace BackItUp.Network.Requesting.OneDrive
 			{
 				// For example, start 1,000 with 1,000 bytes read covers bytes 1,000 to 1,999 of
 				// stream.Length.
-				ContentRangeHelper crh = new ContentRangeHelper(new RangeHelper(start, start + StreamLength - 1), stream.Length);
+				ContentRangeHelper contentRange = new ContentRangeHelper(new RangeHelper(start, start + StreamLength - 1), stream.Length);
 				RemoveAuthorizationHeader();        //can't with the authorization header, or will meet error: the HTTP header contains another invalid header.
-				requestHeaders.Add(new KeyValuePair<string, string>("Content-Length", StreamLength.ToString()));
-				requestHeaders.Add(new KeyValuePair<string, string>("Content-Range", crh.ToString()));
+				requestHeaders.Add(new KeyValuePair<string, string>(OneDriveConst.RequestHeaderContentLength, StreamLength.ToString()));
+				requestHeaders.Add(new KeyValuePair<string, string>(OneDriveConst.RequestHeaderContentRange, contentRange.ToString()));
 			}
 		}
 
@@ -88,11 +88,11 @@ namespace BackItUp.Network.Requesting.OneDrive
 				memoryStream = new MemoryStream(buffer, 0, (int)StreamLength);
 				RequestStreams = new StreamCollection(memoryStream);
 
-				ContentRangeHelper crh = new ContentRangeHelper(rangeHelper, stream.Length);
+				ContentRangeHelper contentRange = new ContentRangeHelper(rangeHelper, stream.Length);
 				RemoveAuthorizationHeader();        //can't with the authorization header, or will meet error: the HTTP header contains another invalid header.
-				requestHeaders.Add(new KeyValuePair<string, string>("Content-Length", StreamLength.ToString()));
-				requestHeaders.Add(new KeyValuePair<string, string>("Content-Range", crh.ToString()));
-				requestHeaders.Add(new KeyValuePair<string, string>("X-Custom-SupportSeekStream", HEADER_SUPPORT_SEEKSTREAM));
+				requestHeaders.Add(new KeyValuePair<string, string>(OneDriveConst.RequestHeaderContentLength, StreamLength.ToString()));
+				requestHeaders.Add(new KeyValuePair<string, string>(OneDriveConst.RequestHeaderContentRange, contentRange.ToString()));
+				requestHeaders.Add(new KeyValuePair<string, string>(OneDriveConst.RequestHeaderCustomSupportSeekStream, HEADER_SUPPORT_SEEKSTREAM));
 			}
 		}
 
