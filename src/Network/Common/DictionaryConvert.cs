@@ -36,11 +36,11 @@ namespace BackItUp.Network.Common
                 return null;
 
             var dict = new Dictionary<string, string>();
-            var temp = text.Split(new[] { ',', '=' }, StringSplitOptions.None);
-            for (int i = 0; i < temp.Length; i += 2)
+            var parts = text.Split(new[] { ',', '=' }, StringSplitOptions.None);
+            for (int i = 0; i < parts.Length; i += 2)
             {
-                var key = Uri.UnescapeDataString(temp[i]);
-                var value = Uri.UnescapeDataString(temp[i + 1]);
+                var key = Uri.UnescapeDataString(parts[i]);
+                var value = Uri.UnescapeDataString(parts[i + 1]);
                 // A repeated key gets its value appended to the earlier value.
                 if (!dict.ContainsKey(key))
                     dict.Add(key, value);

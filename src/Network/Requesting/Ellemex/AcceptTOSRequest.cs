@@ -2,6 +2,7 @@ using BackItUp.Network.Common;
 using BackItUp.Network.Http;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Net;
 
 namespace BackItUp.Network.Requesting.Ellemex
 {
@@ -15,10 +16,10 @@ namespace BackItUp.Network.Requesting.Ellemex
         /// <summary>
         /// Records that the account with this email accepted the terms dated date.
         /// </summary>
-        public AcceptTOSRequest(string email1, DateTime date)
+        public AcceptTOSRequest(string email, DateTime date)
             : base(RequestPriority.High)
         {
-            email = email1;
+            this.email = email;
             tos = date;
 
             Uri = EllemexBackupServerUrl + AcceptTOSApiUri;
@@ -44,7 +45,7 @@ namespace BackItUp.Network.Requesting.Ellemex
 
     internal class AcceptTOSResponse : EllemexResponse
     { 
-        protected override Common.ServerErrors TranslateErrorCode(ExceptionDetail exds)
+        protected override Common.ServerErrors TranslateErrorCode(ExceptionDetail exceptionDetail)
         {
             Common.ServerErrors result = Common.ServerErrors.UnknownError;
 
@@ -52,10 +53,10 @@ namespace BackItUp.Network.Requesting.Ellemex
             // UnknownError.
             switch (Code)
             {
-                case 400:
-                    if (!exds.IsNull())
+                case (int)HttpStatusCode.BadRequest:
+                    if (!exceptionDetail.IsNull())
                     {
-                        switch(exds.ErrorCode)
+                        switch(exceptionDetail.ErrorCode)
                         {
                             case "email:missing":
                                 result = Common.ServerErrors.AcceptTOSEmailMissing;
@@ -75,12 +76,12 @@ namespace BackItUp.Network.Requesting.Ellemex
                     break;
 
                 // 404 means no account matches the email.
-                case 404:
+                case (int)HttpStatusCode.NotFound:
                     result = Common.ServerErrors.AcceptTOSEmailNotFound;
                     break;
             
                 // 403 maps to the error for a terms date that is too old.
-                case 403:
+                case (int)HttpStatusCode.Forbidden:
                     result = Common.ServerErrors.AcceptTOSTosDateOld;
                     break;
             }

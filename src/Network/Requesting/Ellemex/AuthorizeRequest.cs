@@ -1,7 +1,7 @@
 using BackItUp.Network.Common;
 using BackItUp.Network.Http;
 using Newtonsoft.Json.Linq;
-using NSPCommon = BackItUp.Network.Requesting.Help.JSonHelper;
+using BackItUp.Network.Requesting.Help;
 using System;
 using System.Net;
 
@@ -85,14 +85,14 @@ namespace BackItUp.Network.Requesting.Ellemex
 
             if (IsSucceeded)
             {
-                var obj = HttpResponse as BackItUp.Network.Http.JSonResponse;
-                if (obj != null && obj.Object != null)
+                var jsonRes = HttpResponse as BackItUp.Network.Http.JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
-                    JObject jsonObj = NSPCommon.GetJObjectPropValue<JObject>(obj.Object, "data");
+                    JObject jsonObj = JSonHelper.GetJObjectPropValue<JObject>(jsonRes.Object, "data");
                     if (!jsonObj.IsNull())
                     {
-                        Token = NSPCommon.GetJObjectPropStringValue(jsonObj, "access_token");
-                        TokenType = NSPCommon.GetJObjectPropStringValue(jsonObj, "token_type");
+                        Token = JSonHelper.GetJObjectPropStringValue(jsonObj, "access_token");
+                        TokenType = JSonHelper.GetJObjectPropStringValue(jsonObj, "token_type");
                     }
                 }
             }
@@ -101,13 +101,13 @@ namespace BackItUp.Network.Requesting.Ellemex
         /// <summary>
         /// Codes are matched regardless of HTTP status. Unlisted codes give UnknownError.
         /// </summary>
-        protected override ServerErrors TranslateErrorCode(ExceptionDetail exds)
+        protected override ServerErrors TranslateErrorCode(ExceptionDetail exceptionDetail)
         {
             ServerErrors result = ServerErrors.UnknownError;
 
-            if (!exds.IsNull())
+            if (!exceptionDetail.IsNull())
             {
-                switch (exds.ErrorCode)
+                switch (exceptionDetail.ErrorCode)
                 {
                     case "login:3":
                         result = ServerErrors.LoginInactived;

@@ -10,12 +10,12 @@ namespace BackItUp.Network.Requesting.Ellemex
 {
     internal class CheckMaintenanceModeRequest : EllemexRequest
     {
-        private const string CheckMMApiUri = @"/api/v1/maintenance/check";
+        private const string CheckMaintenanceModeApiUri = @"/api/v1/maintenance/check";
 
         public CheckMaintenanceModeRequest() 
             : base(RequestPriority.Realtime)
         {
-            Uri = EllemexBackupServerUrl + CheckMMApiUri;
+            Uri = EllemexBackupServerUrl + CheckMaintenanceModeApiUri;
         }
 
         internal override void CreateResponse()

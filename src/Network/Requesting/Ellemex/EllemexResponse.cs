@@ -114,7 +114,7 @@ namespace BackItUp.Network.Requesting.Ellemex
         /// Default maps the HTTP status number straight onto ServerErrors, e.g. 404 becomes
         /// (ServerErrors)404. Subclasses may override this to use the detail.
         /// </summary>
-        protected virtual BackItUp.Network.Common.ServerErrors TranslateErrorCode(ExceptionDetail exds)
+        protected virtual BackItUp.Network.Common.ServerErrors TranslateErrorCode(ExceptionDetail exceptionDetail)
         {
             return (BackItUp.Network.Common.ServerErrors)Code;
         }
@@ -148,11 +148,11 @@ namespace BackItUp.Network.Requesting.Ellemex
             ExceptionDetail exceptionDetail = null;
 
             JObject details = JSonHelper.GetJObjectPropValue<JObject>(jObj, "details");
-            JArray exDetail = JSonHelper.GetJObjectPropValue<JArray>(details, "exception_details");
+            JArray exceptionDetails = JSonHelper.GetJObjectPropValue<JArray>(details, "exception_details");
 
             string code = null;
             string message = null;
-            if (exDetail == null || !exDetail.Any())
+            if (exceptionDetails == null || !exceptionDetails.Any())
             {
                 code = JSonHelper.GetJObjectPropStringValue(details, "code");
                 message = JSonHelper.GetJObjectPropStringValue(details, "message");
@@ -160,9 +160,9 @@ namespace BackItUp.Network.Requesting.Ellemex
             }
             else
             {
-                var firstEle = exDetail.FirstOrDefault() as JObject;
-                code = JSonHelper.GetJObjectPropStringValue(firstEle, "code");
-                message = JSonHelper.GetJObjectPropStringValue(firstEle, "message");
+                var firstDetail = exceptionDetails.FirstOrDefault() as JObject;
+                code = JSonHelper.GetJObjectPropStringValue(firstDetail, "code");
+                message = JSonHelper.GetJObjectPropStringValue(firstDetail, "message");
                 this.DebugInfo = JSonHelper.GetJObjectPropStringValue(jObj, "debug_info/stack_trace");
             }
             exceptionDetail = new ExceptionDetail

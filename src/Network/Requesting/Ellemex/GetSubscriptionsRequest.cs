@@ -59,17 +59,17 @@ namespace BackItUp.Network.Requesting.Ellemex
 
                 if (jResp != null && jResp.Object != null)
                 {
-                    JArray jsonObj = JSonHelper.GetJObjectPropValue<JArray>(jResp.Object, "data");
-                    if (!jsonObj.IsNull())
+                    JArray data = JSonHelper.GetJObjectPropValue<JArray>(jResp.Object, "data");
+                    if (!data.IsNull())
                     {
                         var subscriptions = new List<Subscription>();
-                        foreach(JToken jToken in jsonObj)
+                        foreach(JToken jToken in data)
                         {
-                            var cont = new Subscription();
+                            var subscription = new Subscription();
                             // An element that is not a JSON object reaches FromObject as null.
-                            cont.FromObject(jToken as JObject);
+                            subscription.FromObject(jToken as JObject);
 
-                            subscriptions.Add(cont);
+                            subscriptions.Add(subscription);
                         }
                         Subscriptions = subscriptions;
                     }

@@ -1,7 +1,6 @@
 using BackItUp.Network.Common;
 using BackItUp.Network.Http;
 using Newtonsoft.Json.Linq;
-using NSPCommon = BackItUp.Network.Requesting.Help.JSonHelper;
 using System;
 using System.Net;
 using System.Collections.Generic;
@@ -55,13 +54,13 @@ namespace BackItUp.Network.Requesting.Ellemex
         /// Uses the same codes as AuthorizeResponse, plus data:1, login:1 and login:2 for missing
         /// fields. Unlisted codes give UnknownError.
         /// </summary>
-        protected override ServerErrors TranslateErrorCode(ExceptionDetail exds)
+        protected override ServerErrors TranslateErrorCode(ExceptionDetail exceptionDetail)
         {
             ServerErrors result = ServerErrors.UnknownError;
 
-            if (!exds.IsNull())
+            if (!exceptionDetail.IsNull())
             {
-                switch (exds.ErrorCode)
+                switch (exceptionDetail.ErrorCode)
                 {
                     case "data:1":
                         result = ServerErrors.LoginDataMissing;
@@ -136,11 +135,11 @@ namespace BackItUp.Network.Requesting.Ellemex
     {
         private JObject contentObject;
         private string httpMethod = string.Empty;
-        public NCSAuthRequest(string Uri, JObject content, string method, RequestPriority priority)
+        public NCSAuthRequest(string uri, JObject content, string method, RequestPriority priority)
             : base(priority)
         {
-            Common.DiagnoseHelper.CheckString(Uri, "Requet Uri is empty");
-            this.Uri = Uri;
+            Common.DiagnoseHelper.CheckString(uri, "Requet Uri is empty");
+            this.Uri = uri;
             contentObject = content;
             httpMethod = method;
 
@@ -150,10 +149,10 @@ namespace BackItUp.Network.Requesting.Ellemex
         /// Headers are copied into a new list, so later changes to the caller's sequence do not
         /// reach the request. A null or empty set leaves requestHeaders unchanged.
         /// </summary>
-        public NCSAuthRequest(string Uri, JObject content, string method, IEnumerable<KeyValuePair<string, string>> reqHeaders, RequestPriority priority)
-            : this(Uri, content, method, priority)
+        public NCSAuthRequest(string uri, JObject content, string method, IEnumerable<KeyValuePair<string, string>> reqHeaders, RequestPriority priority)
+            : this(uri, content, method, priority)
         {
-            if (!reqHeaders.IsNullOrEmpty<KeyValuePair<string, string>>())
+            if (!reqHeaders.IsNullOrEmpty())
             {
                 requestHeaders = new List<KeyValuePair<string, string>>(reqHeaders);
             }
@@ -174,7 +173,7 @@ namespace BackItUp.Network.Requesting.Ellemex
                 HttpRequest = new HttpRequest(Uri, httpMethod);
             }
 
-            if (!requestHeaders.IsNullOrEmpty<KeyValuePair<string, string>>())
+            if (!requestHeaders.IsNullOrEmpty())
             {
                 HttpRequest.Headers = requestHeaders;
             }

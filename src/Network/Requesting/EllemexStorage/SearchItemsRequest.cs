@@ -46,7 +46,7 @@ namespace BackItUp.Network.Requesting.EllemexStorage
         public SearchItemsRequest(FileType searchType, int offset = 0, int maxCount = 100,
             SortBy sortBy = SortBy.Name_Asce, bool isShowHidden = false,
             RequestPriority priority = RequestPriority.Realtime)
-            : this(ConvertSeachCrit(searchType), offset, maxCount, sortBy, isShowHidden, priority)
+            : this(ConvertSearchCrit(searchType), offset, maxCount, sortBy, isShowHidden, priority)
         { }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace BackItUp.Network.Requesting.EllemexStorage
         public SearchItemsRequest(SearchTargets searchTargets, int offset = 0, int maxCount = 100,
             SortBy sortBy = SortBy.Name_Asce, bool isShowHidden = false,
             RequestPriority priority = RequestPriority.Realtime)
-            : this(ConvertSeachCrit(searchTargets), offset, maxCount, sortBy, isShowHidden, priority)
+            : this(ConvertSearchCrit(searchTargets), offset, maxCount, sortBy, isShowHidden, priority)
         {
             SearchTargets = searchTargets;
         }
@@ -64,7 +64,7 @@ namespace BackItUp.Network.Requesting.EllemexStorage
         /// <summary>
         /// Music has no type number of its own in this query, so it matches on mediatype="audio".
         /// </summary>
-        private static string ConvertSeachCrit(FileType searchType)
+        private static string ConvertSearchCrit(FileType searchType)
         {
             switch (searchType)
             {
@@ -82,7 +82,7 @@ namespace BackItUp.Network.Requesting.EllemexStorage
         /// mediatype="audio", where N is the Album value. If no flag is set, the result stays null
         /// and the query carries an empty searchcrit.
         /// </summary>
-        private static string ConvertSeachCrit(SearchTargets searchTargets)
+        private static string ConvertSearchCrit(SearchTargets searchTargets)
         {
             // While this is null, no term has been added yet, so the next term is written without
             // a leading " or ".

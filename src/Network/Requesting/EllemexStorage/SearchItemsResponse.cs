@@ -34,12 +34,12 @@ namespace BackItUp.Network.Requesting.EllemexStorage
                 // files twice.
                 files.Clear();
 
-                var jsonObj = HttpResponse as JSonResponse;
-                if (jsonObj != null && jsonObj.Object != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
                     // If details is missing, Offset, Count and TotalCount keep their earlier
                     // values, which start at zero.
-                    JObject details = jsonObj.Object.GetJObjectPropValue<JObject>("details");
+                    JObject details = jsonRes.Object.GetJObjectPropValue<JObject>("details");
                     if (details != null)
                     {
                         Offset = details.GetJObjectPropIntValue("offset");
@@ -47,7 +47,7 @@ namespace BackItUp.Network.Requesting.EllemexStorage
                         TotalCount = details.GetJObjectPropIntValue("total");
                     }
 
-                    JArray dataList = jsonObj.Object.GetJObjectPropValue<JArray>("data");
+                    JArray dataList = jsonRes.Object.GetJObjectPropValue<JArray>("data");
                     // A missing or empty data array leaves Files empty without any error; every
                     // element is expected to be a JSON object.
                     if (!dataList.IsNullOrEmpty())

@@ -21,13 +21,13 @@ namespace BackItUp.Network.Requesting.EllemexStorage
 
             if (IsSucceeded)
             {
-                var jsonObj = HttpResponse as JSonResponse;
-                if (jsonObj != null && jsonObj.Object != null)
+                var jsonRes = HttpResponse as JSonResponse;
+                if (jsonRes != null && jsonRes.Object != null)
                 {
-                    JObject infor = jsonObj.Object["data"] as JObject;
-                    if (infor != null)
+                    JObject data = jsonRes.Object["data"] as JObject;
+                    if (data != null)
                     {
-                        Share = new ShareEntity(infor);
+                        Share = new ShareEntity(data);
                     }
                 }
             }

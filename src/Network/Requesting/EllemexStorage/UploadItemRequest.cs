@@ -56,7 +56,7 @@ namespace BackItUp.Network.Requesting.EllemexStorage
                 var pair = HttpHeaderHelper.SplitHeader(header);
                 if (pair.HasValue)
                 {
-                    requestHeaders.Add(new KeyValuePair<string, string>(pair.Value.Key, pair.Value.Value));
+                    requestHeaders.Add(pair.Value);
                 }
             }
         }
