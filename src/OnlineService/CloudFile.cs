@@ -316,9 +316,9 @@ namespace BackItUp.OnlineService
         /// Assumes the adapter returns a CloudFile; any other ICloudFile leaves other null and
         /// throws. CloudUsage and Headers are kept, and the stream reference is shared, not copied.
         /// </summary>
-        private void CopyFrom(ICloudFile other1)
+        private void CopyFrom(ICloudFile source)
         {
-            CloudFile other = other1 as CloudFile;
+            CloudFile other = source as CloudFile;
 
             this.CloudId = other.CloudId;
             this.ParentId = other.ParentId;

@@ -205,10 +205,10 @@ namespace BackItUp.OnlineService
 				{
 					// The created file may not be a CloudFile; it is stamped only when the cast
 					// succeeds.
-					CloudFile cf = e.Data.File as CloudFile;
-					if (cf != null)
+					CloudFile cloudFile = e.Data.File as CloudFile;
+					if (cloudFile != null)
 					{
-						cf.CloudUsage = this.CloudUsage;
+						cloudFile.CloudUsage = this.CloudUsage;
 					}
 				}
 

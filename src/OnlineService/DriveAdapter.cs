@@ -160,22 +160,22 @@ namespace BackItUp.OnlineService
 
         public void CancelDownloadFile(object context)
         {
-            var c = context as StreamRequestContext<Request, CloudServiceWithDataEventArgs<Stream>>;
-            if (c == null)
+            var downloadContext = context as StreamRequestContext<Request, CloudServiceWithDataEventArgs<Stream>>;
+            if (downloadContext == null)
             {
                 throw new ArgumentException("Unknow type of download context");
             }
-            requestQueue.CancelRequest(c.Request);
+            requestQueue.CancelRequest(downloadContext.Request);
         }
 
         public virtual void CancelUploadFile(object context)
         {
-            var c = context as StreamRequestContext<Request, CloudServiceWithDataEventArgs<ICloudFile>>;
-            if (c == null)
+            var uploadContext = context as StreamRequestContext<Request, CloudServiceWithDataEventArgs<ICloudFile>>;
+            if (uploadContext == null)
             {
                 throw new ArgumentException("Unknow type of upload context");
             }
-            requestQueue.CancelRequest(c.Request);
+            requestQueue.CancelRequest(uploadContext.Request);
         }
 
         /// <summary>

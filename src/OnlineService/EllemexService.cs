@@ -195,10 +195,10 @@ namespace BackItUp.OnlineService
                 throw new ArgumentNullException("token can not be null");
             }
 
-            int index = token.IndexOf("Bearer");
+            int index = token.IndexOf(CloudConst.TokenType);
             if (index != -1)
             {
-                token = token.Substring(index + "Bearer".Length).Trim();
+                token = token.Substring(index + CloudConst.TokenType.Length).Trim();
             }
 
             this.Properties.SetProperty(EllemexService.AuthorizeKey, token);
@@ -299,21 +299,21 @@ namespace BackItUp.OnlineService
         {
             if (!IsAuthorized)
             {
-                throw new CloudServiceException(OnlineServiceErrors.InternalError, "User has not been authorized", "User has not been authorized");
+                throw new CloudServiceException(OnlineServiceErrors.InternalError, CloudConst.ErrorUserNotAuthorize, CloudConst.ErrorUserNotAuthorize);
             }
 
             storageAdapter.GetUserInfoAsync(useCache, (e) =>
             {
                 if (e.IsSucceeded)
                 {
-					IStorageUser user = e.Data;
+					IStorageUser receivedUser = e.Data;
 
-                    if (user != null)
+                    if (receivedUser != null)
                     {
-						this.User.Displayname = user.Displayname;
-						this.User.Firstname = user.Firstname;
-						this.User.Email = user.Email;
-						this.User.Lastname = user.Lastname;
+						this.User.Displayname = receivedUser.Displayname;
+						this.User.Firstname = receivedUser.Firstname;
+						this.User.Email = receivedUser.Email;
+						this.User.Lastname = receivedUser.Lastname;
                     }
                 }
 

@@ -79,11 +79,11 @@ namespace BackItUp.OnlineService
         public CloudFeatures Features { get; private set; }
 
 
-        private void SetToken(IToken token1)
+        private void SetToken(IToken newToken)
         {
             // Any token that is not an EllemexStorageToken is stored as null, and the host info is
             // cleared.
-            token = token1 as EllemexStorageToken;
+            token = newToken as EllemexStorageToken;
             if (token != null)
             {
                 // Every token change, including clearing, is pushed to PogoStatus, so the shared
@@ -128,9 +128,9 @@ namespace BackItUp.OnlineService
             // A code that already starts with "Bearer" is used unchanged, and any other code gets
             // the scheme in front: "abc" becomes "Bearer abc". The check is case-sensitive, so
             // "bearer abc" becomes "Bearer bearer abc".
-            if (!accessToken.StartsWith("Bearer"))
+            if (!accessToken.StartsWith(CloudConst.TokenType))
             {
-                accessToken = string.Format("{0} {1}", "Bearer", code);
+                accessToken = string.Format("{0} {1}", CloudConst.TokenType, code);
             }
             // This prefixed value is the one later sent by RevokeToken, GetUserInfoAsync and
             // RefreshStorageSubscriptionAsync. Until MakeToken or RefreshToken has run, those
@@ -339,9 +339,9 @@ namespace BackItUp.OnlineService
             LogHelper.OnlineLogger.Debug("Create " + file.Name);
             // DateTimeOffset takes its offset from the DateTime's Kind. UTC values get offset
             // zero, and Local or Unspecified values get the machine's local offset.
-            var etime = new DateTimeOffset(file.CreationTime);
+            var ctime = new DateTimeOffset(file.CreationTime);
             var mtime = new DateTimeOffset(file.ModificationTime);
-            var request = new CreateItemRequest(parentId, file.Name, file.IsDir, etime, mtime, file.Size, priority);
+            var request = new CreateItemRequest(parentId, file.Name, file.IsDir, ctime, mtime, file.Size, priority);
             requestQueue.AddRequest(request);
 
             request.Response.OnReady += OnChildCreated;
@@ -421,10 +421,10 @@ namespace BackItUp.OnlineService
         public void CancelDownloadFile(object context)
         {
             // Only a context returned by DownloadFileAsync is accepted; any other object throws.
-            var c = context as StreamRequestContext<DownloadItemRequest, CloudServiceWithDataEventArgs<Stream>>;
-            if (c != null)
+            var downloadContext = context as StreamRequestContext<DownloadItemRequest, CloudServiceWithDataEventArgs<Stream>>;
+            if (downloadContext != null)
             {
-                requestQueue.CancelRequest(c.Request);
+                requestQueue.CancelRequest(downloadContext.Request);
             }
             else
             {
@@ -485,10 +485,10 @@ namespace BackItUp.OnlineService
         public void CancelUploadFile(object context)
         {
             // Only a context returned by UploadFileAsync is accepted; any other object throws.
-            var c = context as StreamRequestContext<UploadItemRequest, CloudServiceWithDataEventArgs<ICloudFile>>;
-            if (c != null)
+            var uploadContext = context as StreamRequestContext<UploadItemRequest, CloudServiceWithDataEventArgs<ICloudFile>>;
+            if (uploadContext != null)
             {
-                requestQueue.CancelRequest(c.Request);
+                requestQueue.CancelRequest(uploadContext.Request);
             }
             else
             {
@@ -621,8 +621,7 @@ namespace BackItUp.OnlineService
                 var context = response.Context as CallbackContext<CloudServiceWithDataEventArgs<IStorageUser>>;
                 if (context != null)
                 {
-                    var user = response.User;
-                    var args = GetCloudEventArgs<IStorageUser>(response, eArgs, user, "Get user info failed");
+                    var args = GetCloudEventArgs<IStorageUser>(response, eArgs, response.User, "Get user info failed");
                     if (context.Callback != null)
                     {
                         context.Callback.Invoke(args);
@@ -685,7 +684,7 @@ namespace BackItUp.OnlineService
                     // with the error.
                     if (eArgs.State == ReadyState.Success)
                     {
-                        var files = response.Files.Select<FileItem, CloudFile>(file =>
+                        var files = response.Files.Select(file =>
                         {
                             return ConvertFromFileItem(file);
                         }).ToArray();
@@ -962,12 +961,10 @@ namespace BackItUp.OnlineService
             if (response != null)
             {
                 response.OnReady -= OnMaintanceModeChecked;
-                var result = response.MaintanceMode;
-
                 var context = response.Context as CallbackContext<CloudServiceWithDataEventArgs<MaintanceMode>>;
                 if (context != null && context.Callback != null)
                 {
-                    CloudServiceWithDataEventArgs<MaintanceMode> eventArgs = GetCloudEventArgs(response, args, result, "Get maintance mode failed");
+                    CloudServiceWithDataEventArgs<MaintanceMode> eventArgs = GetCloudEventArgs(response, args, response.MaintanceMode, "Get maintance mode failed");
                     context.Callback.Invoke(eventArgs);
                 }
             }

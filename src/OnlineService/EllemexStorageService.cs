@@ -49,7 +49,7 @@ namespace BackItUp.OnlineService
             }
             // Must run after properties exists, because it reads the proxy keys from it. On a
             // first run with no stored public key, it only creates and stores that key.
-            this.LoadProxyAuthoration();
+            this.LoadProxyAuthorization();
             
             switch (provider)
             {
@@ -313,7 +313,7 @@ namespace BackItUp.OnlineService
                 ProxyAuthorizationRequired(sender, args);
                 if (!string.IsNullOrEmpty(args.ProxyUserName) && args.ProxyPassword != null && args.ProxyPassword.Length != 0)
                 {
-                    this.SaveProxyAuthoration(args.ProxyUserName, args.ProxyPassword);
+                    this.SaveProxyAuthorization(args.ProxyUserName, args.ProxyPassword);
                 }
             }
         }
@@ -333,7 +333,7 @@ namespace BackItUp.OnlineService
         /// stored public key and decrypted with the private key held in the named key container. A
         /// 1024-bit key gives 128 bytes of cipher text, stored as 256 characters.
         /// </summary>
-        private void LoadProxyAuthoration()
+        private void LoadProxyAuthorization()
         {
             LogHelper.OnlineLogger.Debug("Loading proxy authorization");
             string proxyUserName = this.properties.LoadProperty(this.proxyNameKey);
@@ -369,7 +369,7 @@ namespace BackItUp.OnlineService
                         }
 
                         // The false argument selects PKCS#1 v1.5 padding, which must match Encrypt
-                        // in SaveProxyAuthoration. If the container's key differs, the
+                        // in SaveProxyAuthorization. If the container's key differs, the
                         // CryptographicException is logged below and no proxy auth is set.
                         byte[] decryptedBytes = rsaProvider.Decrypt(encryptedBytes, false);
                         // The characters go straight into the SecureString, so no managed string
@@ -396,7 +396,7 @@ namespace BackItUp.OnlineService
         /// password are set together after encryption succeeds, so a failure keeps the previous
         /// pair. Changes reach disk only on Properties.Save.
         /// </summary>
-        private void SaveProxyAuthoration(string userName, SecureString password)
+        private void SaveProxyAuthorization(string userName, SecureString password)
         {
             LogHelper.OnlineLogger.Debug("Saving proxy authorization");
             string publicKeyXml = this.properties.LoadProperty(this.publicKeyKey);
@@ -414,10 +414,10 @@ namespace BackItUp.OnlineService
                     rsaProvider.FromXmlString(publicKeyXml);
                     byte[] unencryptedBytes = Encoding.UTF8.GetBytes(ExtractPassword(password));
                     byte[] encryptedBytes = rsaProvider.Encrypt(unencryptedBytes, false);
-                    string pass = string.Join("", encryptedBytes.Select(pw => pw.ToString("X2")));
+                    string encryptedPassword = string.Join("", encryptedBytes.Select(b => b.ToString("X2")));
 
                     this.properties.SetProperty(this.proxyNameKey, userName);
-                    this.properties.SetProperty(this.proxyPasswordKey, pass);
+                    this.properties.SetProperty(this.proxyPasswordKey, encryptedPassword);
                 }
             }
             catch (EncoderFallbackException encEx)

@@ -10,12 +10,10 @@ namespace BackItUp.OnlineService
 	{
 		public IPagingEntry First(int maxCount, int offset, SortBy sortBy = SortBy.Name_Asce, bool isShowHidden = false, string filter = null)
 		{
-			var paging = new GoogleDrivePagingEntry()
+			return new GoogleDrivePagingEntry()
 			{
 				MaxCount = maxCount
 			};
-
-			return paging;
 		}
 
 		/// <summary>

@@ -254,17 +254,17 @@ namespace BackItUp.OnlineService
         /// </summary>
         public override void CancelUploadFile(object context)
         {
-            var c = context as StreamRequestContext<Request, CloudServiceWithDataEventArgs<ICloudFile>>;
-            if (c == null)
+            var uploadContext = context as StreamRequestContext<Request, CloudServiceWithDataEventArgs<ICloudFile>>;
+            if (uploadContext == null)
             {
                 throw new ArgumentException("Unknow type of upload context");
             }
             UploadFileAsyncCustomData data;
-            lock (c)
+            lock (uploadContext)
             {
-                data = (UploadFileAsyncCustomData)c.CustomData;
-                c.CustomData = null;
-                requestQueue.CancelRequest(c.Request);
+                data = (UploadFileAsyncCustomData)uploadContext.CustomData;
+                uploadContext.CustomData = null;
+                requestQueue.CancelRequest(uploadContext.Request);
             }
             if (data != null)
             {

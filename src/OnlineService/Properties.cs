@@ -61,18 +61,18 @@ namespace BackItUp.OnlineService
                 }
                 // Escaping keeps ':' and ';' inside keys or values from breaking the split in
                 // Load.
-                string properties = string.Join(";", this.properties.Select(prop =>
+                string serialized = string.Join(";", this.properties.Select(prop =>
                 {
                     string key = Uri.EscapeDataString(prop.Key);
                     string value = Uri.EscapeDataString(prop.Value);
                     return key + ":" + value;
                 }));
-                string txt = Convert.ToBase64String(Encoding.UTF8.GetBytes(properties));
+                string txt = Convert.ToBase64String(Encoding.UTF8.GetBytes(serialized));
                 try
                 {
-                    using (StreamWriter file = new StreamWriter(Alphaleonis.Win32.Filesystem.File.Open(propertyFilePath, System.IO.FileMode.Create, FileAccess.Write, FileShare.ReadWrite)))
+                    using (StreamWriter writer = new StreamWriter(Alphaleonis.Win32.Filesystem.File.Open(propertyFilePath, System.IO.FileMode.Create, FileAccess.Write, FileShare.ReadWrite)))
                     {
-                        file.Write(txt);
+                        writer.Write(txt);
                     }
                 }
                 catch (IOException exc)

@@ -83,7 +83,7 @@ namespace BackItUp.OnlineService
         /// Must be called once the request is queued; until then CancelUploading only sets the
         /// flag.
         /// </summary>
-        internal void Prepare4Cancel(RequestQueue requestQueue, Request uploadingRequest)
+        internal void PrepareForCancel(RequestQueue requestQueue, Request uploadingRequest)
         {
             this.requestQueue = requestQueue;
             this.uploadingRequest = uploadingRequest;
