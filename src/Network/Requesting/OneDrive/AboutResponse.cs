@@ -1,4 +1,3 @@
-using Newtonsoft.Json.Linq;
 using System;
 using BackItUp.Network.Http;
 namespace BackItUp.Network.Requesting.OneDrive
