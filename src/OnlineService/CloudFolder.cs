@@ -287,9 +287,9 @@ namespace BackItUp.OnlineService
 		void OnChildCreated(CloudServiceWithDataEventArgs<ICreateResult> eArg)
 		{
 			// As in the callback version, the created file is stamped only when it is a CloudFile.
-			if (eArg.IsSucceeded && eArg.Data != null && eArg.Data.File is CloudFile)
+			if (eArg.IsSucceeded && eArg.Data != null && eArg.Data.File is CloudFile cloudFile)
 			{
-				(eArg.Data.File as CloudFile).CloudUsage = this.CloudUsage;
+				cloudFile.CloudUsage = this.CloudUsage;
 			}
 			ChildCreated?.Invoke(this, eArg);
 		}
