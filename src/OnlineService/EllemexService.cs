@@ -1,5 +1,4 @@
 using System;
-using BackItUp.OnlineService;
 using BackItUp.Network.Requesting;
 using BackItUp.Network.Common;
 

@@ -5,9 +5,9 @@ namespace BackItUp.OnlineService
     /// </summary>
     public sealed class TokenCreator
     {
-        public IToken CreateEllemexStorageToken(string refrashCode, string ellemexToken, string tokenType, string apiHost, StorageAuthoization storageAuth = null)
+        public IToken CreateEllemexStorageToken(string refreshCode, string ellemexToken, string tokenType, string apiHost, StorageAuthoization storageAuth = null)
         {
-            return new EllemexStorageToken(refrashCode, ellemexToken, tokenType, apiHost, storageAuth);
+            return new EllemexStorageToken(refreshCode, ellemexToken, tokenType, apiHost, storageAuth);
         }
 
         /// <summary>
