@@ -26,15 +26,13 @@ namespace BackItUp.Network.Requesting.Ellemex
         }
         internal override void Encode()
         {
+            JObject obj = new JObject
             {
-                JObject obj = new JObject
-                {
-                    ["email"] = email,
-                    ["tos"] = tos
-                };
+                ["email"] = email,
+                ["tos"] = tos
+            };
 
-                HttpRequest = new JSonRequest(Uri, obj, "post");
-            }
+            HttpRequest = new JSonRequest(Uri, obj, "post");
         }
 
         internal override void CreateResponse()
@@ -45,9 +43,9 @@ namespace BackItUp.Network.Requesting.Ellemex
 
     internal class AcceptTOSResponse : EllemexResponse
     { 
-        protected override Common.ServerErrors TranslateErrorCode(ExceptionDetail exceptionDetail)
+        protected override ServerErrors TranslateErrorCode(ExceptionDetail exceptionDetail)
         {
-            Common.ServerErrors result = Common.ServerErrors.UnknownError;
+            ServerErrors result = ServerErrors.UnknownError;
 
             // A 400 is split by the server's error code. Any code or status not listed maps to
             // UnknownError.
@@ -59,15 +57,15 @@ namespace BackItUp.Network.Requesting.Ellemex
                         switch(exceptionDetail.ErrorCode)
                         {
                             case "email:missing":
-                                result = Common.ServerErrors.AcceptTOSEmailMissing;
+                                result = ServerErrors.AcceptTOSEmailMissing;
                                 break;
 
                             case "tos:missing":
-                                result = Common.ServerErrors.AcceptTOSTosDateMissing;
+                                result = ServerErrors.AcceptTOSTosDateMissing;
                                 break;
 
                             case "tos:invalid":
-                                result = Common.ServerErrors.AcceptTOSTosDateInvalid;
+                                result = ServerErrors.AcceptTOSTosDateInvalid;
                                 break;
 
                         }
@@ -77,12 +75,12 @@ namespace BackItUp.Network.Requesting.Ellemex
 
                 // 404 means no account matches the email.
                 case (int)HttpStatusCode.NotFound:
-                    result = Common.ServerErrors.AcceptTOSEmailNotFound;
+                    result = ServerErrors.AcceptTOSEmailNotFound;
                     break;
             
                 // 403 maps to the error for a terms date that is too old.
                 case (int)HttpStatusCode.Forbidden:
-                    result = Common.ServerErrors.AcceptTOSTosDateOld;
+                    result = ServerErrors.AcceptTOSTosDateOld;
                     break;
             }
 

@@ -47,21 +47,19 @@ namespace BackItUp.Network.Requesting.Ellemex
 
         internal override void Encode()
         {
+            // grant_type is the enum member name, so it must match the grant type the server
+            // expects.
+            JObject obj = new JObject
             {
-                // grant_type is the enum member name, so it must match the grant type the server
-                // expects.
-                JObject obj = new JObject
-                {
-                    ["client_id"] = CloudClientKeys.ClientId,
-                    ["client_secret"] = CloudClientKeys.ClientSecret,
-                    ["client_name"] = machineName,
-                    ["grant_type"] = Grant_Type.password.ToString(),
-                    ["email"] = UserName,
-                    ["password"] = Pasword
-                };
+                ["client_id"] = CloudClientKeys.ClientId,
+                ["client_secret"] = CloudClientKeys.ClientSecret,
+                ["client_name"] = machineName,
+                ["grant_type"] = Grant_Type.password.ToString(),
+                ["email"] = UserName,
+                ["password"] = Pasword
+            };
 
-                HttpRequest = new JSonRequest(Uri, obj, "post");
-            }
+            HttpRequest = new JSonRequest(Uri, obj, "post");
         }
 
         internal override void CreateResponse()
@@ -85,7 +83,7 @@ namespace BackItUp.Network.Requesting.Ellemex
 
             if (IsSucceeded)
             {
-                var jsonRes = HttpResponse as BackItUp.Network.Http.JSonResponse;
+                var jsonRes = HttpResponse as JSonResponse;
                 if (jsonRes != null && jsonRes.Object != null)
                 {
                     JObject jsonObj = JSonHelper.GetJObjectPropValue<JObject>(jsonRes.Object, "data");

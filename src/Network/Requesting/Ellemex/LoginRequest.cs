@@ -30,15 +30,13 @@ namespace BackItUp.Network.Requesting.Ellemex
 
         internal override void Encode()
         {
-             {
-                JObject obj = new JObject
-                {
-                    ["email"] = UserName,
-                    ["password"] = Pasword
-                };
+            JObject obj = new JObject
+            {
+                ["email"] = UserName,
+                ["password"] = Pasword
+            };
 
-                HttpRequest = new JSonRequest(Uri, obj, "post");
-             }
+            HttpRequest = new JSonRequest(Uri, obj, "post");
         }
 
         internal override void CreateResponse()
@@ -164,9 +162,7 @@ namespace BackItUp.Network.Requesting.Ellemex
             // given method.
             if (contentObject != null)
             {
-                {
-                    HttpRequest = new JSonRequest(Uri, contentObject, httpMethod);
-                }
+                HttpRequest = new JSonRequest(Uri, contentObject, httpMethod);
             }
             else
             {
