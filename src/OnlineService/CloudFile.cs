@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using BackItUp.Network.Requesting;
 
 namespace BackItUp.OnlineService
 {
@@ -234,21 +235,21 @@ namespace BackItUp.OnlineService
         /// Backup traffic stays Low so it never competes with restore or browsing; unknown usages
         /// fall back to Low.
         /// </summary>
-        protected BackItUp.Network.Requesting.RequestPriority GetNormalPriorityFromCloudUsage()
+        protected RequestPriority GetNormalPriorityFromCloudUsage()
         {
-            var result = BackItUp.Network.Requesting.RequestPriority.Low;
+            var result = RequestPriority.Low;
             switch (CloudUsage)
             {
                 case CloudUsage.Backup:
-                    result = BackItUp.Network.Requesting.RequestPriority.Low;
+                    result = RequestPriority.Low;
                     break;
 
                 case CloudUsage.Restore:
-                    result = BackItUp.Network.Requesting.RequestPriority.Normal;
+                    result = RequestPriority.Normal;
                     break;
 
                 case CloudUsage.Browser:
-                    result = BackItUp.Network.Requesting.RequestPriority.Normal;
+                    result = RequestPriority.Normal;
                     break;
 
                 default:
@@ -261,21 +262,21 @@ namespace BackItUp.OnlineService
         /// <summary>
         /// Only browsing is raised to High; backup stays Low and restore Normal.
         /// </summary>
-        protected BackItUp.Network.Requesting.RequestPriority GetHighPriorityFromCloudUsage()
+        protected RequestPriority GetHighPriorityFromCloudUsage()
         {
-            var result = BackItUp.Network.Requesting.RequestPriority.Normal;
+            var result = RequestPriority.Normal;
             switch (CloudUsage)
             {
                 case CloudUsage.Backup:
-                    result = BackItUp.Network.Requesting.RequestPriority.Low;
+                    result = RequestPriority.Low;
                     break;
 
                 case CloudUsage.Restore:
-                    result = BackItUp.Network.Requesting.RequestPriority.Normal;
+                    result = RequestPriority.Normal;
                     break;
 
                 case CloudUsage.Browser:
-                    result = BackItUp.Network.Requesting.RequestPriority.High;
+                    result = RequestPriority.High;
                     break;
 
                 default:
@@ -288,21 +289,21 @@ namespace BackItUp.OnlineService
         /// <summary>
         /// Realtime is reserved for browsing, where the user waits on the result.
         /// </summary>
-        protected BackItUp.Network.Requesting.RequestPriority GetRealtimePriorityFromCloudUsage()
+        protected RequestPriority GetRealtimePriorityFromCloudUsage()
         {
-            var result = BackItUp.Network.Requesting.RequestPriority.Normal;
+            var result = RequestPriority.Normal;
             switch (CloudUsage)
             {
                 case CloudUsage.Backup:
-                    result = BackItUp.Network.Requesting.RequestPriority.Low;
+                    result = RequestPriority.Low;
                     break;
 
                 case CloudUsage.Restore:
-                    result = BackItUp.Network.Requesting.RequestPriority.Normal;
+                    result = RequestPriority.Normal;
                     break;
 
                 case CloudUsage.Browser:
-                    result = BackItUp.Network.Requesting.RequestPriority.Realtime;
+                    result = RequestPriority.Realtime;
                     break;
 
                 default:

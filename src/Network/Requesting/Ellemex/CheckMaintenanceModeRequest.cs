@@ -36,7 +36,7 @@ namespace BackItUp.Network.Requesting.Ellemex
             base.Decode();
             if(IsSucceeded)
             {
-                var jResp = this.HttpResponse as BackItUp.Network.Http.JSonResponse;
+                var jResp = this.HttpResponse as JSonResponse;
 
                 if (jResp != null && jResp.Object != null)
                 {

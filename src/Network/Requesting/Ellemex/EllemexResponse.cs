@@ -17,7 +17,7 @@ namespace BackItUp.Network.Requesting.Ellemex
     class EllemexResponse : Response
     {
         public int Code { get; protected set; }
-        public BackItUp.Network.Common.ServerErrors ServerErrorCode { get; protected set; }
+        public ServerErrors ServerErrorCode { get; protected set; }
         public string Message { get; protected set; }
         public string DetailCode { get; private set; }
         public string DetailMessage { get; protected set; }
@@ -41,7 +41,6 @@ namespace BackItUp.Network.Requesting.Ellemex
                 {
 
                     JObject jObj = jsonRes.Object;
-                    DiagnoseHelper.CheckReference(jObj, "Can not get json object from response");
                     LogHelper.OnlineLogger.Debug(jObj);
 
                     this.Message = JSonHelper.GetJObjectPropStringValue(jObj, "message");
@@ -58,12 +57,12 @@ namespace BackItUp.Network.Requesting.Ellemex
                         {
                             this.DetailCode = exDetail.ErrorCode;
                             this.DetailMessage = exDetail.ErrorMsg;
-                            if (ServerErrorCode == BackItUp.Network.Common.ServerErrors.ServiceUnavailable)
+                            if (ServerErrorCode == ServerErrors.ServiceUnavailable)
                             {
                                 if (DetailCode == ((int)HttpStatusCode.ServiceUnavailable).ToString() &&
                                     DetailMessage == "Service Unavailable")
                                 {
-                                    ServerErrorCode = BackItUp.Network.Common.ServerErrors.ServiceInMentance;
+                                    ServerErrorCode = ServerErrors.ServiceInMentance;
                                 }
                             }
                         }
@@ -94,17 +93,17 @@ namespace BackItUp.Network.Requesting.Ellemex
                 LogHelper.OnlineLogger.InfoFormat("Explain exception : {0}", Exception.ToString());
                 if (Exception is WebException)
                 {
-                    ServerErrorCode = BackItUp.Network.Common.ServerErrors.GeneralNetworkError;
+                    ServerErrorCode = ServerErrors.GeneralNetworkError;
                     return;
                 }
                 else
                 {
-                    ServerErrorCode = BackItUp.Network.Common.ServerErrors.UnknownError;
+                    ServerErrorCode = ServerErrors.UnknownError;
                 }
             }
             else
             {
-                ServerErrorCode = BackItUp.Network.Common.ServerErrors.UnknownError;
+                ServerErrorCode = ServerErrors.UnknownError;
                 Message = "Exception is null, can't explain exception";
                 LogHelper.OnlineLogger.Debug(Message);
             }
@@ -114,9 +113,9 @@ namespace BackItUp.Network.Requesting.Ellemex
         /// Default maps the HTTP status number straight onto ServerErrors, e.g. 404 becomes
         /// (ServerErrors)404. Subclasses may override this to use the detail.
         /// </summary>
-        protected virtual BackItUp.Network.Common.ServerErrors TranslateErrorCode(ExceptionDetail exceptionDetail)
+        protected virtual ServerErrors TranslateErrorCode(ExceptionDetail exceptionDetail)
         {
-            return (BackItUp.Network.Common.ServerErrors)Code;
+            return (ServerErrors)Code;
         }
 
         /// <summary>
@@ -136,7 +135,7 @@ namespace BackItUp.Network.Requesting.Ellemex
             {
                 this.ServerErrorCode = (ServerErrors)this.HttpResponse.StatusCode;
             }
-            this.IsUnauthorized = this.HttpResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized;
+            this.IsUnauthorized = this.HttpResponse.StatusCode == HttpStatusCode.Unauthorized;
         }
 
         /// <summary>

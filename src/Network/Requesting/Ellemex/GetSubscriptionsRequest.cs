@@ -55,7 +55,7 @@ namespace BackItUp.Network.Requesting.Ellemex
             base.Decode();
             if (IsSucceeded)
             {
-                var jResp = HttpResponse as BackItUp.Network.Http.JSonResponse;
+                var jResp = HttpResponse as JSonResponse;
 
                 if (jResp != null && jResp.Object != null)
                 {

@@ -15,7 +15,7 @@ namespace BackItUp.Network.Requesting.Ellemex
             : base(RequestPriority.High)
         {
             this.requestHeaders = new List<KeyValuePair<string, string>>();
-            this.requestHeaders.Add(new KeyValuePair<string, string>(EllemexRequest.AuthorizationKey, token));
+            this.requestHeaders.Add(new KeyValuePair<string, string>(AuthorizationKey, token));
             Uri = "https://services.storage-account.example" + RevokeApiUri;
         }
 

@@ -14,7 +14,7 @@ namespace BackItUp.Network.Requesting.Ellemex
         {
             Uri = "https://services.storage-account.example/api/v1/subscriptions/storage/auth";
             this.requestHeaders = new List<KeyValuePair<string, string>>();
-            this.requestHeaders.Add(new KeyValuePair<string, string>(EllemexRequest.AuthorizationKey, token));
+            this.requestHeaders.Add(new KeyValuePair<string, string>(AuthorizationKey, token));
         }
         internal override void CreateResponse()
         {

@@ -22,7 +22,7 @@ namespace BackItUp.Network.Requesting.OneDrive
             Uri = GetApiServerUri() + ApiUri;
             // The body is the entry's ToString output in UTF-8, so that output must already be
             // form-encoded.
-            RequestStreams = new StreamCollection(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(entry.ToString())));
+            RequestStreams = new StreamCollection(new MemoryStream(Encoding.UTF8.GetBytes(entry.ToString())));
         }
 
         internal override void CreateResponse()

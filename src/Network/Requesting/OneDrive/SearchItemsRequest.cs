@@ -22,8 +22,7 @@ namespace BackItUp.Network.Requesting.OneDrive
 
 		public SearchItemsRequest(OneDriveStatus oneDriveStatus, string searchcrit,int maxResult=-1,RequestPriority priority = RequestPriority.Normal) : base(oneDriveStatus, priority, "get", null)
 		{
-			Q = searchcrit;
-			Q = Q.Trim();
+			Q = searchcrit.Trim();
 
 			// -1 means no top parameter. Any other value, including 0, is sent.
 			if (maxResult != -1)
@@ -48,7 +47,7 @@ namespace BackItUp.Network.Requesting.OneDrive
 		{
 			if (MaxResults != null)
 			{
-				Uri = DriveBaseRequest.AppendQueryParameter(Uri, maxResultsParameter, MaxResults.Value.ToString());
+				Uri = AppendQueryParameter(Uri, maxResultsParameter, MaxResults.Value.ToString());
 			}
 		}
 

@@ -131,7 +131,7 @@ namespace BackItUp.Network.Requesting.OneDrive
 
 			if (IsSucceeded)
 			{
-				var jSonResponse = HttpResponse as Http.JSonResponse;
+				var jSonResponse = HttpResponse as JSonResponse;
 
 				if (jSonResponse != null && jSonResponse.Object != null)
 				{
