@@ -684,10 +684,7 @@ namespace BackItUp.OnlineService
                     // with the error.
                     if (eArgs.State == ReadyState.Success)
                     {
-                        var files = response.Files.Select(file =>
-                        {
-                            return ConvertFromFileItem(file);
-                        }).ToArray();
+                        var files = response.Files.Select(ConvertFromFileItem).ToArray();
                         children = new ChildrenParameters
                         {
                             Offset = response.Offset,
@@ -734,7 +731,7 @@ namespace BackItUp.OnlineService
                         file = ConvertFromFileItem(response.Files.FirstOrDefault());
                     }
                     CloudServiceWithDataEventArgs<ICloudFile> eventArgs = GetCloudEventArgs<ICloudFile>(response, eArgs, file, "Find file failed");
-                    if (context != null && context.Callback != null)
+                    if (context.Callback != null)
                     {
                         context.Callback.Invoke(eventArgs);
                     }
@@ -761,7 +758,7 @@ namespace BackItUp.OnlineService
                         file = ConvertFromFileItem(response.File);
                     }
                     CloudServiceWithDataEventArgs<ICloudFile> eventArgs = GetCloudEventArgs<ICloudFile>(response, eArgs, file, "Get file failed");
-                    if (context != null && context.Callback != null)
+                    if (context.Callback != null)
                     {
                         context.Callback.Invoke(eventArgs);
                     }
@@ -797,7 +794,7 @@ namespace BackItUp.OnlineService
                         }
                     }
                     CloudServiceWithDataEventArgs<ICreateResult> eventArgs = GetCloudEventArgs<ICreateResult>(response, eArgs, new EllemexStorageCreateResult { CloudFile = file }, "Create file failed");
-                    if (context.Callback != null && context != null && context.Callback != null)
+                    if (context.Callback != null)
                     {
                         context.Callback.Invoke(eventArgs);
                     }
@@ -828,7 +825,7 @@ namespace BackItUp.OnlineService
                         file = ConvertFromFileItem(response.File);
                     }
                     CloudServiceWithDataEventArgs<ICloudFile> eventArgs = GetCloudEventArgs<ICloudFile>(response, eArgs, file, "Find descendentfile failed");
-                    if (context != null && context.Callback != null)
+                    if (context.Callback != null)
                     {
                         context.Callback.Invoke(eventArgs);
                     }
@@ -850,7 +847,7 @@ namespace BackItUp.OnlineService
         private void OnDownloadFileRequestReady(object sender, ReadyEventArgs eArgs)
         {
             var response = (DownloadItemResponse)sender;
-            var context = (response.Context as StreamRequestContext<DownloadItemRequest, CloudServiceWithDataEventArgs<Stream>>);
+            var context = response.Context as StreamRequestContext<DownloadItemRequest, CloudServiceWithDataEventArgs<Stream>>;
             if (response != null)
             {
                 response.OnReady -= OnDownloadFileRequestReady;
@@ -925,8 +922,9 @@ namespace BackItUp.OnlineService
 
         private void OnUploadFileProgressing(object sender, ProgressEventArgs args)
         {
-            DiagnoseHelper.CheckReference(sender as UploadItemRequest, "Can not convert to UploadItemRequest");
-            var context = ((sender as UploadItemRequest).Response.Context) as StreamRequestContext<UploadItemRequest, CloudServiceWithDataEventArgs<ICloudFile>>;
+            var request = sender as UploadItemRequest;
+            DiagnoseHelper.CheckReference(request, "Can not convert to UploadItemRequest");
+            var context = request.Response.Context as StreamRequestContext<UploadItemRequest, CloudServiceWithDataEventArgs<ICloudFile>>;
             var eArgs = new CloudServiceProgressEventArgs(args.Sended, args.Total, args.LatestSize, null);
 
             if (context.RequestProgressCallback != null)
@@ -940,7 +938,7 @@ namespace BackItUp.OnlineService
             var response = sender as UploadItemResponse;
             if (response != null)
             {
-                var context = (response.Context as StreamRequestContext<UploadItemRequest, CloudServiceWithDataEventArgs<ICloudFile>>);
+                var context = response.Context as StreamRequestContext<UploadItemRequest, CloudServiceWithDataEventArgs<ICloudFile>>;
                 response.OnReady -= OnUploadFileReady;
                 context.Request.OnProgressing -= OnUploadFileProgressing;
                 var args = GetCloudEventArgs(response, eArgs, context.CloudFile, "Upload file failed");

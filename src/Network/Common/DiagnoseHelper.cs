@@ -27,7 +27,7 @@ namespace BackItUp.Network.Common
 
         public static void CheckArgument(object value, string name)
         {
-            if (value == null || (value is string && ((string)value).Length == 0))
+            if (value == null || (value is string text && text.Length == 0))
             {
                 throw new ArgumentNullException(name);
             }

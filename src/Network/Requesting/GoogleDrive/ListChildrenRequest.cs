@@ -13,7 +13,7 @@ namespace BackItUp.Network.Requesting.GoogleDrive
                     : base(googleDriveStatus, priority, "get")
         {
             // The item id goes into the path exactly as given.
-            Uri = FormatDriveServerUri() + string.Format(ApiUri, itemId); ;
+            Uri = FormatDriveServerUri() + string.Format(ApiUri, itemId);
             // A value of -1 sends no maxResults parameter, so the server picks the page size.
             if (maxResult != -1)
             {

@@ -14,8 +14,7 @@ namespace BackItUp.Network.Requesting.GoogleDrive
         public SearchItemsRequest(GoogleDriveStatus googleDriveStatus, string searchcrit, int maxResult = -1, RequestPriority priority = RequestPriority.Normal) 
                 : base(googleDriveStatus, priority, "get")
         {
-            Q = searchcrit;
-            Q = Q.Trim();
+            Q = searchcrit.Trim();
 
             // Trashed items are always excluded. Because the clause is joined with "and",
             // searchcrit must be a complete query expression.

@@ -16,15 +16,15 @@ namespace BackItUp.Network.Requesting.Help
             JToken token = obj;
             foreach (var name in path.Split('/'))
             {
-                token = token is JObject ? ((JObject)token)[name] : null;
+                token = token is JObject jObject ? jObject[name] : null;
             }
             if (token == null || token.Type == JTokenType.Null)
             {
                 return default(T);
             }
-            if (token is T)
+            if (token is T value)
             {
-                return (T)(object)token;
+                return value;
             }
             if (typeof(JToken).IsAssignableFrom(typeof(T)))
             {

@@ -1,4 +1,3 @@
-using BackItUp.Network.Http;
 using System;
 namespace BackItUp.Network.Requesting.OneDrive
 {
@@ -14,15 +13,6 @@ namespace BackItUp.Network.Requesting.OneDrive
         internal override void Decode()
         {
             base.Decode();
-
-            if (IsSucceeded)
-            {
-                var jsonRes = HttpResponse as JSonResponse;
-                if (jsonRes != null)
-                {
-                    var jObj = jsonRes.Object;
-                }
-            }
         }
     }
 }
